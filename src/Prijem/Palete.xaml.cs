@@ -1,0 +1,257 @@
+using System;
+using System.Data.Entity;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using BasicUtils.Interfaces;
+using MSWData;
+using BasicUtils;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+
+namespace SupervisorDashboards.Prijem
+{
+    /// <summary>
+    /// Interaction logic for Palete.xaml
+    /// </summary>
+    public partial class Palete : UserControl, IDisposable
+    {
+        public static readonly DependencyProperty PaleteRedoviProperty =
+            DependencyProperty.Register(
+                nameof(PaleteRedovi),
+                typeof(PaleteRedList),
+                typeof(Palete)
+            );
+
+        public PaleteRedList PaleteRedovi
+        {
+            get { return (PaleteRedList)GetValue(PaleteRedoviProperty); }
+            set { SetValue(PaleteRedoviProperty, value); }
+        }
+
+        public static readonly DependencyProperty BrojIsporukeDobProperty =
+            DependencyProperty.Register(
+                nameof(BrojIsporukeDob),
+                typeof(string),
+                typeof(Palete)
+            );
+
+        public string BrojIsporukeDob
+        {
+            get { return (string) GetValue(BrojIsporukeDobProperty); }
+            set { SetValue(BrojIsporukeDobProperty, value); }
+        }
+
+        public static readonly DependencyProperty VremeProperty =
+            DependencyProperty.Register(
+                nameof(Vreme),
+                typeof(DateTime?),
+                typeof(Palete)
+            );
+
+        public DateTime? Vreme
+        {
+            get { return (DateTime?) GetValue(VremeProperty); }
+            set { SetValue(VremeProperty, value); }
+        }
+
+        private int? priDobID;
+        private object prSyncObject = new object();
+        private Task chMonitor;
+        private CancellationTokenSource cts;
+
+        public Palete()
+        {
+            PaleteRedovi = new PaleteRedList();
+            // Enable cross-thread access to the row collection under prSyncObject, so the
+            // background monitor can change it while WPF bindings read it. The constructor that
+            // takes an ID does the same.
+            BindingOperations.EnableCollectionSynchronization(PaleteRedovi, prSyncObject);
+            InitializeComponent();
+        }
+
+        public Palete(int priDobID)
+        {
+            PaleteRedovi = new PaleteRedList();
+            BindingOperations.EnableCollectionSynchronization(PaleteRedovi, prSyncObject);
+            this.priDobID = priDobID;
+            InitializeComponent();
+        }
+
+        public async Task LoadPalete(int priDobID)
+        {
+            this.priDobID = priDobID;
+            await LoadPalete();
+        }
+
+        private void StartImport()
+        {
+            try
+            {
+                // Stop monitoring before the import panel opens, so the loop does not react to the
+                // rows being written during the import.
+                StopChangeMonitoring();
+                // This throws InvalidOperationException if no delivery ID is set yet. The catch
+                // below shows that error as a message box.
+                var importPaleta = new PaleteImport(priDobID.Value);
+                ((ISignalClosing)importPaleta).ClosingSignal += Palete_ClosingSignal;
+                importPaleta.Vreme = Vreme;
+                importPaleta.BrojIsporukeDob = BrojIsporukeDob;
+                PopUcitaj.Items.Add(importPaleta);
+                PopUcitaj.Visibility = Visibility.Visible;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
+            }
+        }
+
+        private void StartChangeMonitoring()
+        {
+            try
+            {
+                cts = new CancellationTokenSource();
+                if (chMonitor == null)
+                {
+                    // Only one monitor loop may run at a time. If a monitor is already set, the
+                    // code throws, and the outer catch only traces the error.
+                    chMonitor = Task.Run(async () =>
+                    {
+                        // The loop tests the token captured in cts at each pass. If
+                        // StartChangeMonitoring runs again, cts is replaced, and this loop then
+                        // reads the new source rather than its own.
+                        while (!cts.Token.IsCancellationRequested)
+                        {
+                            try
+                            {
+                                PaleteRedoviVersion npr = await FetchVersionData();
+                                PaleteRedoviVersion opr = null;
+
+                                // PaleteRedovi is a dependency property, so it must be read and
+                                // written on the UI thread. This is why both the read and the
+                                // write go through the Dispatcher.
+                                await Dispatcher.InvokeAsync(() =>
+                                    opr = PaleteRedovi?.PaleteRedoviVersion);
+
+                                // A null old version means no baseline is loaded yet, so the loop
+                                // only waits. When the versions are equal, it also polls again
+                                // after 500 ms.
+                                if (opr != null && !opr.Equals(npr))
+                                {
+                                    await Dispatcher.InvokeAsync(() =>
+                                        PaleteRedovi.PaleteRedoviVersion = npr);
+
+                                    // If counts or max versions differ, rows were added, removed
+                                    // or changed, so the list is reloaded in full. Any other
+                                    // version difference goes to the lighter sync of the unloading
+                                    // state.
+                                    if (opr.PT_Count != npr.PT_Count ||
+                                        opr.PA_Count != npr.PA_Count ||
+                                        opr.PT_MaxV != npr.PT_MaxV ||
+                                        opr.PA_MaxV != npr.PA_MaxV)
+                                    {
+                                        await ReLoadPalete();
+                                    }
+                                    else
+                                    {
+                                        await SyncPaleteSkidanja();
+                                    }
+
+                                }
+                                else
+                                {
+                                    // The delay is used only when nothing changed. After a change,
+                                    // the loop checks again at once.
+                                    await Task.Delay(500);
+                                }
+
+                                Trace.TraceInformation("Loop");
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                Trace.TraceInformation("Cancelled");
+                            }
+                            catch (Exception e)
+                            {
+                                // An exception here ends the loop and faults the task. Nothing in
+                                // this class observes that task.
+                                throw e;
+                            }
+                        }
+                    }, cts.Token);
+                }
+                else
+                {
+                    throw new Exception("Nije moguće startovati detekciju promena, zato što je već startovana.");
+                }
+
+            }
+            catch (Exception e)
+            {
+                Trace.TraceError("Problem prilikom startovanja detekcije promena. " + e.ExtractMessage());
+            }
+        }
+
+        private async Task ReLoadPalete()
+        {
+            Trace.TraceInformation("PaleteReload");
+        }
+
+        private void StopChangeMonitoring()
+        {
+            try
+            {
+                // The running task is not awaited after cancel, so it can finish its current pass
+                // after chMonitor is cleared.
+                if (cts != null) cts.Cancel();
+                chMonitor = null;
+            }
+            catch (Exception e)
+            {
+                Trace.TraceError("Problem prilikom zaustavljanja detekcije promena. " + e.ExtractMessage());
+            }
+        }
+        
+        /// <summary>
+        /// Raised by the import panel when it closes. The panel is removed and the pallets are
+        /// loaded again.
+        /// </summary>
+        private async void Palete_ClosingSignal(object sender, EventArgs e)
+        {
+            PopUcitaj.Items.Clear();
+            PopUcitaj.Visibility = Visibility.Hidden;
+            await LoadPalete();
+        }
+
+        private async void Palete_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            await LoadPalete();
+        }
+
+        private void UcitajButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            StartImport();
+        }
+        
+        #region IDisposable Support
+        private bool disposedValue = false;
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposedValue)
+            {
+                disposedValue = true;
+            }
+        }
+
+        public void Dispose()
+        {
+            // Не мењајте овај код. Ставите код чишћења у горе дефинисани Dispose(bool disposing).
+            Dispose(true);
+        }
+        #endregion
+    }
+}

@@ -172,11 +172,14 @@ namespace SupervisorDashboards.Korpe
                 {
                     using (MSWEntities context = ModelFactory.getMSWModel())
                     {
+                        // EF6 allows one asynchronous operation on a context at a time, so each
+                        // query is awaited before the next starts.
                         Task<List<MSWData.KorpeArtikli>> kpat = context.KorpeArtikli.AsNoTracking().ToListAsync(token);
+                        await kpat;
                         Task<List<MSWData.Artikli>> at = context.Artikli.AsNoTracking().ToListAsync(token);
+                        await at;
                         Task<List<MSWData.PorudzbineSignalling>> pt = context.PorudzbineSignalling.AsNoTracking().ToListAsync(token);
-
-                        await Task.WhenAll(kpat, at, pt);
+                        await pt;
 
                         // An insert or update raises the maximum version, and a delete lowers the
                         // count. For example, removing one of 5 lines changes cnt from 5 to 4.

@@ -1,4 +1,3 @@
-using SELVAROData.Performanse;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

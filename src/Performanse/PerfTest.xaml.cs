@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using System.Linq.Expressions;
 using MSWData.DataFactories;
 using MSWData;
-using MSWData.Pagination;
-using MSWData.Diesel;
 using ms = SupervisorDashboards.MultiSearch;
-using MSWData.ProceduresExt;
 using System.Runtime.Remoting.Messaging;
 
 namespace SupervisorDashboards.Performanse

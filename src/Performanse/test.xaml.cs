@@ -4,10 +4,7 @@ using System.Linq.Expressions;
 
 using MSWData.DataFactories;
 using MSWData;
-using MSWData.Pagination;
-using MSWData.Diesel;
 using ms = SupervisorDashboards.MultiSearch;
-using MSWData.ProceduresExt;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.CompilerServices;
 using SupervisorDashboards.Pagination;

@@ -152,7 +152,7 @@ namespace SupervisorDashboards.Porucivanje
 			}
 		}
 
-		public string brojPorudzbine { get => _brojPorudzbine;
+		public string brojporudzbine { get => _brojPorudzbine;
 			set
 			{
 				_brojPorudzbine = value;

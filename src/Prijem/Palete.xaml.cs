@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Entity;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using BasicUtils.Interfaces;
 using MSWData;
+using MSWData.DataFactories;
 using BasicUtils;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -195,9 +198,151 @@ namespace SupervisorDashboards.Prijem
             }
         }
 
+        /// <summary>
+        /// Reloads the rows when pallets or their articles were added, removed or changed.
+        /// </summary>
         private async Task ReLoadPalete()
         {
             Trace.TraceInformation("PaleteReload");
+            var redovi = await UcitajRedove();
+            await Dispatcher.InvokeAsync(() => ZameniRedove(redovi));
+        }
+
+        /// <summary>
+        /// Sets the delivery's number and time, loads its pallet lines with the version of the
+        /// data, and starts watching them for changes.
+        /// </summary>
+        private async Task LoadPalete()
+        {
+            try
+            {
+                if (priDobID == null)
+                {
+                    return;
+                }
+
+                int pdid = priDobID.Value;
+                using (var ent = ModelFactory.getMSWModel())
+                {
+                    var pd = await ent.PrijemiDobavljaci.AsNoTracking().FirstOrDefaultAsync(i => i.priDobID == pdid);
+                    BrojIsporukeDob = pd?.brojIsporukeDob;
+                    Vreme = pd?.vreme;
+                }
+
+                // The version is read before the rows, so a change made in between is seen by the
+                // monitor as a difference and loaded again.
+                var verzija = await FetchVersionData();
+                ZameniRedove(await UcitajRedove());
+                PaleteRedovi.PaleteRedoviVersion = verzija;
+
+                if (chMonitor == null)
+                {
+                    StartChangeMonitoring();
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Nije moguće učitati palete. " + e.ExtractMessage());
+            }
+        }
+
+        /// <summary>
+        /// Counts and highest row versions of the delivery's pallets, pallet articles and take-offs.
+        /// </summary>
+        private async Task<PaleteRedoviVersion> FetchVersionData()
+        {
+            int pdid = priDobID.Value;
+            using (var ent = ModelFactory.getMSWModel())
+            {
+                var pt = ent.Palete.Where(pl => pl.priDobID == pdid);
+                var pa = pt.SelectMany(pl => pl.PaleteArtikli);
+                var ps = pa.SelectMany(a => a.PaleteSkidanja);
+
+                return new PaleteRedoviVersion
+                {
+                    PT_Count = await pt.CountAsync(),
+                    PA_Count = await pa.CountAsync(),
+                    PS_Count = await ps.CountAsync(),
+                    PT_MaxV = (await pt.Select(i => i.version).ToListAsync()).Max(v => (SQLRowVersion)v),
+                    PA_MaxV = (await pa.Select(i => i.version).ToListAsync()).Max(v => (SQLRowVersion)v),
+                    PS_MaxV = (await ps.Select(i => i.version).ToListAsync()).Max(v => (SQLRowVersion)v)
+                };
+            }
+        }
+
+        /// <summary>
+        /// Updates the taken-off quantity and the first and last take-off time of the loaded rows.
+        /// </summary>
+        private async Task SyncPaleteSkidanja()
+        {
+            int pdid = priDobID.Value;
+            using (var ent = ModelFactory.getMSWModel())
+            {
+                var skidanja = await ent.PaleteSkidanja
+                    .Join(ent.PaleteArtikli, s => s.plArtID, a => a.plArtID, (s, a) => new { s, a.plID })
+                    .Join(ent.Palete.Where(pl => pl.priDobID == pdid), i => i.plID, pl => pl.plID, (i, pl) => i.s)
+                    .GroupBy(s => s.plArtID)
+                    .Select(g => new { plArtID = g.Key, skinuto = g.Sum(s => s.kolicina), min = g.Min(s => s.vreme), max = g.Max(s => s.vreme) })
+                    .ToDictionaryAsync(i => i.plArtID);
+
+                await Dispatcher.InvokeAsync(() =>
+                {
+                    foreach (var red in PaleteRedovi)
+                    {
+                        var ima = skidanja.TryGetValue(red.plArtID, out var sk);
+                        red.Skinuto = ima ? sk.skinuto : 0;
+                        red.MinVremeODV = ima ? sk.min : (DateTime?)null;
+                        red.MaxVremeODV = ima ? sk.max : (DateTime?)null;
+                    }
+                });
+            }
+        }
+
+        private async Task<List<PaleteRedModel>> UcitajRedove()
+        {
+            int pdid = priDobID.Value;
+            using (var ent = ModelFactory.getMSWModel())
+            {
+                var redovi = await (from pl in ent.Palete
+                                    where pl.priDobID == pdid
+                                    from pa in pl.PaleteArtikli
+                                    join art in ent.Artikli on pa.artID equals art.artID into arts
+                                    from art in arts.DefaultIfEmpty()
+                                    orderby pl.palletReference, art.artikal
+                                    select new
+                                    {
+                                        pl,
+                                        pa,
+                                        art.artikal,
+                                        art.opis,
+                                        skinuto = pa.PaleteSkidanja.Sum(s => (decimal?)s.kolicina),
+                                        min = pa.PaleteSkidanja.Min(s => (DateTime?)s.vreme),
+                                        max = pa.PaleteSkidanja.Max(s => (DateTime?)s.vreme)
+                                    }).ToListAsync();
+
+                return redovi.Select(i => new PaleteRedModel
+                {
+                    plID = i.pl.plID,
+                    priDobID = i.pl.priDobID,
+                    LoadNumber = i.pl.loadNumber,
+                    PalletReference = i.pl.palletReference,
+                    Vreme = i.pl.vreme,
+                    plArtID = i.pa.plArtID,
+                    ArtID = i.pa.artID,
+                    Artikal = i.artikal,
+                    Opis = i.opis,
+                    Potrebno = i.pa.potrebno,
+                    Skinuto = i.skinuto ?? 0,
+                    MinVremeODV = i.min,
+                    MaxVremeODV = i.max
+                }).ToList();
+            }
+        }
+
+        private void ZameniRedove(List<PaleteRedModel> redovi)
+        {
+            PaleteRedovi.Clear();
+            redovi.ForEach(PaleteRedovi.Add);
         }
 
         private void StopChangeMonitoring()

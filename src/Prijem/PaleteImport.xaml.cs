@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -220,6 +221,132 @@ namespace SupervisorDashboards.Prijem
         }
 
         /// <summary>
+        /// Reads the pallets from the only sheet of the file: a header in row 1, then one row per
+        /// pallet article with load number (A), pallet reference (B), article (C) and needed
+        /// quantity (D), up to the first row without an article. Articles the database does not
+        /// know go to SporniArtikli, and Potvrdi is enabled only when there are none.
+        /// </summary>
+        private void RunUcitavanje( string filePath, int priDobID, string brojIsporukeDob, CancellationToken ct )
+        {
+            var rowPos = 0;
+
+            try
+            {
+                this.redovi.Clear();
+                if ( filePath == null )
+                {
+                    throw new Exception( "Potrebno je da odaberete fajl." );
+                }
+
+                var excelFileInfo = new FileInfo( filePath );
+                if ( !excelFileInfo.Exists )
+                {
+                    throw new Exception( "Odabrani fajl ne postoji, ili mu nemate pristup." );
+                }
+
+                Dispatcher.Invoke( () =>
+                                   {
+                                       ProgressIsIndeterminate = true;
+                                       ProgressPercent = 0;
+                                       ProgressMessage = $"Učitava se dokument {filePath}";
+                                       SporniArtikli = new List<string>();
+                                       SelectedTabIndex = 1;
+                                   } );
+
+                ct.ThrowIfCancellationRequested();
+                using ( var excelPackage = new ExcelPackage() )
+                {
+                    using ( var stream = excelFileInfo.OpenRead() )
+                    {
+                        excelPackage.Load( stream );
+                    }
+
+                    if ( excelPackage.Workbook.Worksheets.Count != 1 )
+                    {
+                        throw new Exception( "Dokument nije ispravan - sadrži više od jednog radnog lista" );
+                    }
+
+                    var sheet = excelPackage.Workbook.Worksheets[excelPackage.Compatibility.IsWorksheets1Based ? 1 : 0];
+                    var rowCnt = sheet.Dimension?.Rows ?? 0;
+
+                    Dispatcher.Invoke( () =>
+                                       {
+                                           ProgressIsIndeterminate = false;
+                                           ProgressMessage = $"Učitavaju se redovi";
+                                       } );
+
+                    for ( rowPos = 2; rowPos <= rowCnt && !string.IsNullOrEmpty( sheet.Cells[rowPos, 3].Text ); rowPos++ )
+                    {
+                        ct.ThrowIfCancellationRequested();
+                        var procenat = (int) Math.Round( (double) rowPos / rowCnt * 100 );
+                        Dispatcher.Invoke( () => ProgressPercent = procenat );
+
+                        this.redovi.Add( new PaleteRedModel
+                                         {
+                                             priDobID = priDobID,
+                                             brojIsporukeDob = brojIsporukeDob,
+                                             LoadNumber = sheet.Cells[rowPos, 1].Text,
+                                             PalletReference = sheet.Cells[rowPos, 2].Text,
+                                             Artikal = sheet.Cells[rowPos, 3].Text,
+                                             Potrebno = sheet.Cells[rowPos, 4].GetValue<decimal>(),
+                                             Vreme = DateTime.Now
+                                         } );
+                    }
+                }
+
+                if ( !this.redovi.Any() )
+                {
+                    throw new Exception( "Lista paleta je prazna." );
+                }
+
+                ct.ThrowIfCancellationRequested();
+                Dispatcher.Invoke( () =>
+                                   {
+                                       ProgressIsIndeterminate = true;
+                                       ProgressMessage = "Pribavljaju se podaci iz baze podataka...";
+                                   } );
+
+                var artikli = this.redovi.Select( i => i.Artikal ).Distinct().ToList();
+                List<string> poznati;
+                using ( var mdl = ModelFactory.getMSWModel() )
+                {
+                    poznati = mdl.Artikli.Where( art => artikli.Contains( art.artikal ) ).Select( art => art.artikal ).ToList();
+                }
+
+                var sporni = artikli.Except( poznati ).ToList();
+
+                Dispatcher.Invoke( () =>
+                                   {
+                                       ProgressIsIndeterminate = false;
+                                       ProgressPercent = 100;
+                                       // A new list, so the bound ListBox shows it.
+                                       SporniArtikli = sporni;
+                                       ProgressMessage = sporni.Any()
+                                           ? $"{sporni.Count} artikal(a) nije pronađeno u bazi podataka."
+                                           : $"{this.redovi.Count} red(ova) je spremno za predaju u bazu podataka.";
+                                       CanConfirm = !sporni.Any();
+                                   } );
+            }
+            catch ( OperationCanceledException )
+            {
+                Dispatcher.Invoke( () =>
+                                   {
+                                       ProgressIsIndeterminate = false;
+                                       ProgressMessage = "Uvoz je otkazan.";
+                                   } );
+            }
+            catch ( Exception ex )
+            {
+                Dispatcher.Invoke( () =>
+                                   {
+                                       ProgressIsIndeterminate = false;
+                                       ProgressMessage = $"Greška prilikom uvoza podataka u redu:{rowPos} \n\r{ex.Message}";
+                                       MessageBox.Show( ex.Message );
+                                   } );
+            }
+        }
+
+        /// <summary>
         /// Saving starts only when confirmation is enabled, no disputed items remain and no load or
         /// save task is running. Otherwise it returns silently.
         /// </summary>
@@ -366,7 +493,7 @@ namespace SupervisorDashboards.Prijem
 
                                 // One Palete is created per distinct priDobID, LoadNumber and
                                 // PalletReference combination.
-                                var palet = new Palete
+                                var palet = new MSWData.Palete
                                 {
                                     priDobID = grp.Key.priDobID
                                     ,

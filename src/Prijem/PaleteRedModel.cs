@@ -6,10 +6,8 @@ namespace SupervisorDashboards.Prijem
   using BasicUtils;
   using MSWData;
   using MSWData.DataFactories;
-  using MSWData.StoredProcdeures;
   using System.Data.SqlClient;
   using System.Data.Entity;
-  using SupervisorDashboards.Paleta;
   using Annotations;
 
   /// <summary>

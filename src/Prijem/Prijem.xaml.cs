@@ -9,8 +9,6 @@ namespace SupervisorDashboards.Prijem
   using System.Windows.Controls;
   using BasicUtils;
   using MSWData.DataFactories;
-  using MSWData.StoredProcdeures;
-  using Paleta;
 
   /// <summary>
   /// Interaction logic for Prijem.xaml
@@ -189,6 +187,120 @@ namespace SupervisorDashboards.Prijem
 
             // Reloads so the grid shows the new states. It is skipped when saving throws.
             this.LoadPrijeme();
+          }
+        }
+      }
+      catch (Exception exc)
+      {
+        this.StatusMessage = ExceptionProcessing.ExtractMessage(exc);
+      }
+    }
+
+    /// <summary>
+    /// Fills Prijemi with one row per supplier delivery: its lines, articles, needed and received
+    /// totals, the lowest and highest state of its receipts and the highest row versions. With
+    /// ShowSamoAktivne only deliveries with a receipt that is not finished (state 5) are listed.
+    /// </summary>
+    private void LoadPrijeme()
+    {
+      try
+      {
+        this.IsLoading = true;
+        this.Prijemi.Clear();
+
+        using (MSWData.MSWEntities mswe = ModelFactory.getMSWModel())
+        {
+          var prijemi =
+            (from ph in mswe.PrijemiHederi
+             join ps in mswe.PrijemiSignalling on ph.prID equals ps.prID
+             join pd in mswe.PrijemiDobavljaci on ph.priDobID equals (int?)pd.priDobID
+             select new { pd, ph, ps }).ToList();
+
+          var redovi =
+            (from ph in mswe.PrijemiHederi
+             join pr in mswe.PrijemiRedovi on ph.prID equals pr.prID
+             select new { ph.priDobID, pr }).ToList();
+
+          foreach (var grp in prijemi.GroupBy(i => i.pd.priDobID).OrderByDescending(g => g.First().pd.vreme))
+          {
+            if (this.ShowSamoAktivne && grp.All(i => i.ps.stID == 5))
+            {
+              continue;
+            }
+
+            var linije = redovi.Where(i => i.priDobID == grp.Key).Select(i => i.pr).ToList();
+            var pd = grp.First().pd;
+
+            this.Prijemi.Add(new PrijemModel
+            {
+              PriDobID = pd.priDobID,
+              BrojIsporukeDob = pd.brojIsporukeDob,
+              Vreme = pd.vreme,
+              BrojLinija = linije.Count,
+              BrojArtikala = linije.Select(i => i.artID).Distinct().Count(),
+              UkupnoPotrebno = linije.Sum(i => i.potrebno),
+              UkupnoPrimljeno = linije.Sum(i => i.primljeno),
+              MinstID = grp.Min(i => i.ps.stID),
+              MaxstID = grp.Max(i => i.ps.stID),
+              PdVersion = pd.version,
+              PhVersion = grp.Max(i => (MSWData.SQLRowVersion)i.ph.version),
+              PsVersion = grp.Max(i => (MSWData.SQLRowVersion)i.ps.version),
+              PrVersion = linije.Max(i => (MSWData.SQLRowVersion)i.version)
+            });
+          }
+        }
+
+        this.StatusMessage = null;
+      }
+      catch (Exception exc)
+      {
+        this.StatusMessage = ExceptionProcessing.ExtractMessage(exc);
+      }
+      finally
+      {
+        this.IsLoading = false;
+      }
+    }
+
+    /// <summary>
+    /// Fills PrijemiRedovi with the lines of the selected delivery's receipts.
+    /// </summary>
+    private void LoadRedove()
+    {
+      try
+      {
+        this.PrijemiRedovi.Clear();
+
+        if (this.SelectedPrijem == null)
+        {
+          return;
+        }
+
+        int priDobID = this.SelectedPrijem.PriDobID;
+
+        using (MSWData.MSWEntities mswe = ModelFactory.getMSWModel())
+        {
+          var redovi =
+            (from ph in mswe.PrijemiHederi
+             where ph.priDobID == priDobID
+             join pr in mswe.PrijemiRedovi on ph.prID equals pr.prID
+             join art in mswe.Artikli on pr.artID equals art.artID into arts
+             from art in arts.DefaultIfEmpty()
+             orderby ph.brojPrijema, pr.brReda
+             select new { ph.brojPrijema, pr, art.artikal, art.opis }).ToList();
+
+          foreach (var red in redovi)
+          {
+            this.PrijemiRedovi.Add(new PrijemRedModel(priDobID, red.pr.prID, red.pr.praID, red.pr.artID)
+            {
+              BrojPrijema = red.brojPrijema,
+              BrojReda = red.pr.brReda,
+              BrojArtikla = red.artikal,
+              Artikal = red.opis,
+              Potrebno = red.pr.potrebno,
+              Primljeno = red.pr.primljeno,
+              PR_version = red.pr.version
+            });
           }
         }
       }

@@ -8,7 +8,6 @@ namespace SupervisorDashboards.Prijem
   using MSWData;
   using MSWData.DataFactories;
   using BasicUtils;
-  using MSWData.StoredProcdeures;
   using Annotations;
 
   /// <summary>

@@ -5,7 +5,6 @@ namespace SupervisorDashboards.Prijem
   using BasicUtils;
   using MSWData;
   using MSWData.DataFactories;
-  using MSWData.StoredProcdeures;
   using System.Linq.Expressions;
   using System.Data.SqlClient;
   using System.Data.Entity;

@@ -19,7 +19,7 @@ namespace SupervisorDashboards.Odrzavanje.Barkodovi
         private int _barcodeId;
 
         private ERRTYPE _errorType;
-        public BarcodeCheckResult(string barcode, int barcodeId, ERRTYPE errorType, string correctedBarcode)
+        public BarcodeCheckResult(string barcode, int barcodeId, ERRTYPE errorType, string correctedBarcode = null)
         {
             _correctedBarcode = correctedBarcode;
             _barcode = barcode;

@@ -1,0 +1,7 @@
+namespace MSWData.Prijem
+{
+    public interface IDirektnoOdvajanjeKey
+    {
+        int doID { get; }
+    }
+}

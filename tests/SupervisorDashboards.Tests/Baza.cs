@@ -1,4 +1,3 @@
-using System;
 using Effort.Provider;
 using MSWData;
 using MSWData.DataFactories;
@@ -9,8 +8,8 @@ using Xunit;
 namespace SupervisorDashboards.Tests
 {
     /// <summary>
-    /// Gives each test an empty database: the tables of the App.config's MSWEntities are cleared
-    /// before the test runs.
+    /// Empties the tests' database (App.config's MSWEntities, an Effort in-memory database) before
+    /// each test.
     /// </summary>
     public abstract class Baza
     {
@@ -20,9 +19,18 @@ namespace SupervisorDashboards.Tests
             using (var ent = ModelFactory.getMSWModel())
             {
                 ent.Database.CreateIfNotExists();
-                var conn = (EffortConnection)ent.Database.Connection;
-                conn.Open();
-                conn.DbManager.ClearTables();
+                // Effort clears the tables in an order that breaks foreign keys, so the rows that
+                // refer to others go first.
+                ent.PaleteSkidanja.RemoveRange(ent.PaleteSkidanja);
+                ent.PaleteArtikli.RemoveRange(ent.PaleteArtikli);
+                ent.KorisniciOvlascenja.RemoveRange(ent.KorisniciOvlascenja);
+                ent.Kupci.RemoveRange(ent.Kupci);
+                ent.PorudzbineSignalling.RemoveRange(ent.PorudzbineSignalling);
+                ent.PorudzbineHederi.RemoveRange(ent.PorudzbineHederi);
+                ent.SaveChanges();
+                var veza = (EffortConnection)ent.Database.Connection;
+                veza.Open();
+                veza.DbManager.ClearTables();
             }
         }
 

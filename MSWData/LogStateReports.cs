@@ -236,7 +236,9 @@ namespace MSWData.LogStateReports
                     Kraj = l.tkraj
                 }).ToList();
 
-                VrsteModula = new[] { "" }.Concat(moduli).ToList();
+                // The list is replaced only when it changes, so the combo keeps its selection.
+                var vrste = new[] { "" }.Concat(moduli).ToList();
+                if (!vrste.SequenceEqual(VrsteModula)) VrsteModula = vrste;
                 Korisnici = logovi.Select(l => l.uID).Distinct().ToArray();
                 var uid = Filter_UID ?? (Korisnici.Length == 1 ? Korisnici[0] : (short?)null);
                 ImeKorisnika = uid.HasValue && imena.TryGetValue(uid.Value, out var imeKorisnika) ? imeKorisnika : null;

@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Media.Imaging;
@@ -26,27 +25,18 @@ namespace MSWBasicUtils
         /// </summary>
         public bool PureBarcode { get; set; }
 
-        public int Width { get; set; } = 400;
-
-        public int Height { get; set; } = 200;
-
-        public Bitmap RenderToBitmap()
-        {
-            var writer = new BarcodeWriter
-            {
-                Format = Format,
-                Options = new EncodingOptions { Width = Width, Height = Height, PureBarcode = PureBarcode, Margin = 2 }
-            };
-
-            return writer.Write(content);
-        }
-
         /// <summary>
         /// The barcode as a WPF image, encoded through the given image format.
         /// </summary>
         public BitmapSource RenderToBitmapSource(ImageFormat format)
         {
-            using (var bitmap = RenderToBitmap())
+            var writer = new BarcodeWriter
+            {
+                Format = Format,
+                Options = new EncodingOptions { Width = 400, Height = 200, PureBarcode = PureBarcode, Margin = 2 }
+            };
+
+            using (var bitmap = writer.Write(content))
             using (var stream = new MemoryStream())
             {
                 bitmap.Save(stream, format);

@@ -8,9 +8,14 @@ namespace MSWData
     /// </summary>
     public partial class MSWEntities : DbContext
     {
+        static MSWEntities()
+        {
+            // The database exists already; EF neither creates nor checks it.
+            Database.SetInitializer<MSWEntities>(null);
+        }
+
         public MSWEntities(string nameOrConnectionString) : base(nameOrConnectionString)
         {
-            Database.SetInitializer<MSWEntities>(null);
         }
 
         public virtual DbSet<KorpeArtikli> KorpeArtikli { get; set; }

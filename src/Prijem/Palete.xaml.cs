@@ -388,6 +388,7 @@ namespace SupervisorDashboards.Prijem
         {
             if (!disposedValue)
             {
+                StopChangeMonitoring();
                 disposedValue = true;
             }
         }

@@ -84,7 +84,7 @@ namespace SupervisorDashboards.Korpe
             }
         }
 
-        private void DeleteRowCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        private async void DeleteRowCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             try
             {
@@ -121,6 +121,13 @@ namespace SupervisorDashboards.Korpe
             }
             finally
             {
+                // The stopped loop ends only once this handler frees the UI thread.
+                int ctr = 1000;
+                while (runRef != null && ctr-- > 0)
+                {
+                    await Task.Delay(100);
+                }
+
                 StartRefresh();
             }
         }
@@ -137,12 +144,8 @@ namespace SupervisorDashboards.Korpe
             {
                 // A new source on every start, so cancelling affects only the current loop.
                 cts = new CancellationTokenSource();
-                runRef = new Task(async () =>
-                {
-                    await RunRefresh(cts.Token);
-                }, cts.Token);
-
-                runRef.Start();
+                // Task.Run unwraps, so runRef stands for RunRefresh until it returns.
+                runRef = Task.Run(() => RunRefresh(cts.Token), cts.Token);
                 runRef.ContinueWith<Task>((state) =>
                 {
                     runRef = null;
@@ -250,7 +253,14 @@ namespace SupervisorDashboards.Korpe
                     glavnaLista.updateLabel();
                 });
 
-                await Task.Delay(1000, token);
+                try
+                {
+                    await Task.Delay(1000, token);
+                }
+                catch (TaskCanceledException)
+                {
+                    // StopRefresh cancelled the delay; the loop's condition ends the loop.
+                }
             }
 
             // Reached when the loop sees cancellation or runRef is null at its condition.

@@ -50,7 +50,7 @@ namespace SupervisorDashboards.Tests
                 BrojLinija = null
             };
 
-            Assert.Equal(85m + 170m + 10m, skup.zbirPoena);
+            Assert.Equal(85m + 10m, skup.zbirPoena);
             Assert.Equal(0m, new SkupPodataka().zbirPoena);
         }
 

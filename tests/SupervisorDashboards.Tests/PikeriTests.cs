@@ -94,8 +94,8 @@ namespace SupervisorDashboards.Tests
         [Fact]
         public void StanjePikeraDanasSaZbirom()
         {
-            Unesi(ana, "Prijem", "D1", 10, DateTime.Now.AddMinutes(-50), 20);
-            Unesi(bora, "Prijem", "D3", 4, DateTime.Now.AddMinutes(-40), -1);
+            Unesi(ana, "Prijem", "D1", 10, DateTime.Today.AddMinutes(1), 20);
+            Unesi(bora, "Prijem", "D3", 4, DateTime.Today.AddMinutes(2), -1);
             Unesi(bora, "Prijem", "D0", 99, DateTime.Today.AddDays(-1), 20);
 
             using (var psm = new PikerStanjeManager { MetodSumiranja = PikerStanjeManager.MODUS_SUMIRANJA.DA_SUMIRA_I_RADNIKE })
@@ -112,7 +112,7 @@ namespace SupervisorDashboards.Tests
         [Fact]
         public void NoviPodaciSamoPosleNovogZapisa()
         {
-            Unesi(ana, "Prijem", "D1", 10, DateTime.Now.AddMinutes(-50), 20);
+            Unesi(ana, "Prijem", "D1", 10, DateTime.Today.AddMinutes(1), 20);
 
             using (var signal = new ManualResetEventSlim())
             using (var psm = new PikerStanjeManager { RefreshInterval = TimeSpan.FromMilliseconds(50) })
@@ -123,7 +123,7 @@ namespace SupervisorDashboards.Tests
 
                 Assert.False(signal.Wait(400));
 
-                Unesi(bora, "Prijem", "D3", 4, DateTime.Now.AddMinutes(-10), 5);
+                Unesi(bora, "Prijem", "D3", 4, DateTime.Today.AddMinutes(3), 5);
                 Assert.True(signal.Wait(5000));
                 Assert.Equal(2, psm.ListaRadnika.Count);
                 psm.stopRefresh();

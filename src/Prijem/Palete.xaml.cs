@@ -235,7 +235,7 @@ namespace SupervisorDashboards.Prijem
                 ZameniRedove(await UcitajRedove());
                 PaleteRedovi.PaleteRedoviVersion = verzija;
 
-                if (chMonitor == null)
+                if (chMonitor == null && !disposedValue)
                 {
                     StartChangeMonitoring();
                 }

@@ -301,7 +301,7 @@ namespace SupervisorDashboards.Korpe
                 this.Cursor = Cursors.Arrow;
                 StatusMessage = null;
 
-                // Polling resumes only after the delete has been saved.
+                // Polling resumes once the delete has been saved, or after it failed.
                 StartRefresh();
             }
             catch (Exception ex)
@@ -310,6 +310,8 @@ namespace SupervisorDashboards.Korpe
                 {
                     return StatusMessage = "Pojavio se problem prilikom pražnjenja korpi. " + ExceptionProcessing.ExtractMessage(ex);
                 });
+                this.Cursor = Cursors.Arrow;
+                StartRefresh();
             }
         }
     }

@@ -134,7 +134,7 @@ namespace SupervisorDashboards.Odrzavanje.Korisnici
 
         private void Pop_ctl_OnClosed(object sender, EventArgs e)
         {
-            KData.LoadKorisnici();
+            LoadData();
         }
 
         private void OnClosingSignal(object sender, EventArgs e)
@@ -148,17 +148,31 @@ namespace SupervisorDashboards.Odrzavanje.Korisnici
 
         private void IzmeniKorisnika()
         {
-            if (dg_korisnici.SelectedItem != null)
+            try
             {
-                KorisniciDetail kd = new KorisniciDetail(((MSWData.Korisnici)dg_korisnici.SelectedItem).uID);
-                OpenPopup(kd);
+                if (dg_korisnici.SelectedItem != null)
+                {
+                    KorisniciDetail kd = new KorisniciDetail(((MSWData.Korisnici)dg_korisnici.SelectedItem).uID);
+                    OpenPopup(kd);
+                }
+            }
+            catch (Exception exc)
+            {
+                StatusMessage = $"Došlo je do problema prilikom učitavanja korisnika. \n\r{exc.Message}";
             }
         }
 
         private void DodajKorisnika()
         {
-            KorisniciDetail kDetail = new KorisniciDetail();
-            OpenPopup(kDetail);
+            try
+            {
+                KorisniciDetail kDetail = new KorisniciDetail();
+                OpenPopup(kDetail);
+            }
+            catch (Exception exc)
+            {
+                StatusMessage = $"Došlo je do problema prilikom učitavanja korisnika. \n\r{exc.Message}";
+            }
         }
 
 

@@ -183,7 +183,16 @@ namespace SupervisorDashboards.Odrzavanje.Korisnici
                     kd.DodajKorisnika(Korisnik);
                 }
 
-                kd.SaveData();
+                try
+                {
+                    kd.SaveData();
+                }
+                catch (Exception exc)
+                {
+                    // The dialog stays open with the message, so the user can correct and save again.
+                    StatusMessage = $"Došlo je do problema prilikom čuvanja korisnika. \n\r{BasicUtils.ExceptionProcessing.ExtractMessage(exc)}";
+                    return;
+                }
                
                 ClosingSignal?.Invoke(this, new EventArgs());
             }
@@ -244,12 +253,26 @@ namespace SupervisorDashboards.Odrzavanje.Korisnici
 
         private void Dodeli_Click(object sender, RoutedEventArgs e)
         {
-            Dodeli();
+            try
+            {
+                Dodeli();
+            }
+            catch (Exception exc)
+            {
+                StatusMessage = $"Došlo je do problema prilikom učitavanja privilegija. \n\r{exc.Message}";
+            }
         }
 
         private void Opozovi_Click(object sender, RoutedEventArgs e)
         {
-            Opozovi();
+            try
+            {
+                Opozovi();
+            }
+            catch (Exception exc)
+            {
+                StatusMessage = $"Došlo je do problema prilikom učitavanja privilegija. \n\r{exc.Message}";
+            }
         }
 
         private void Otkazi_Click(object sender, RoutedEventArgs e)

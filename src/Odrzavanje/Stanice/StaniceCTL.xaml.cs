@@ -77,6 +77,8 @@ namespace SupervisorDashboards.Odrzavanje.Stanice
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Došlo je do problema prilikom učitavanja stanica. " + ex.Message,
+                    "Problem prilikom učitavanja.");
                 return;
             }
         }
@@ -332,7 +334,8 @@ namespace SupervisorDashboards.Odrzavanje.Stanice
         /// </summary>
         private void dg_registrations_CellEditEnding(Object sender, DataGridCellEditEndingEventArgs e)
         {
-            if (e.Column == col_nazivStanice)
+            // A cancelled edit (Escape) renames nothing.
+            if (e.Column == col_nazivStanice && e.EditAction == DataGridEditAction.Commit)
             {
 
                 Boolean isChanged = false;

@@ -102,12 +102,13 @@ namespace SupervisorDashboards.Odrzavanje.Barkodovi
                             .ForAll(i =>
                             {
                                 // izbroji
-                                Interlocked.Increment(ref currentCNT);
+                                int cnt = Interlocked.Increment(ref currentCNT);
                                 // Progress goes to the UI only on multiples of 1000, which keeps
-                                // the number of blocking dispatcher calls low.
-                                if (currentCNT % 1000 == 0)
+                                // the number of blocking dispatcher calls low. The worker's own
+                                // count is used, so no multiple is skipped or reported twice.
+                                if (cnt % 1000 == 0)
                                 {
-                                    ReportProgress(currentCNT);
+                                    ReportProgress(cnt);
                                 }
 
                                 // barkod jednak nulu
@@ -163,8 +164,10 @@ namespace SupervisorDashboards.Odrzavanje.Barkodovi
                 }
                 catch (Exception ex)
                 {
-                    // A failure of the query itself ends the whole run; it is only traced.
+                    // A failure of the query itself ends the whole run; it is traced and shown.
                     System.Diagnostics.Trace.TraceError(ex.Message);
+                    Dispatcher.Invoke(() => MessageBox.Show("Došlo je do problema prilikom provere barkodova. "
+                        + BasicUtils.ExceptionProcessing.ExtractMessage(ex), "Problem prilikom provere barkodova."));
                 }
                 finally
                 {

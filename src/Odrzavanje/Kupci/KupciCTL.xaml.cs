@@ -87,22 +87,30 @@ namespace SupervisorDashboards.Odrzavanje.Kupci
 		/// </summary>
 		private void LoadData()
         {
-            KupciList.Clear();
-            KodoviJezika.Clear();
-            DeklaracijeTipovi.Clear();
-            using (MSWEntities mswMdl = ModelFactory.getMSWModel())
+            try
             {
-                var kupci = mswMdl.Kupci.OrderBy(i => i.imeKupca).ToList();
+                KupciList.Clear();
+                KodoviJezika.Clear();
+                DeklaracijeTipovi.Clear();
+                using (MSWEntities mswMdl = ModelFactory.getMSWModel())
+                {
+                    var kupci = mswMdl.Kupci.OrderBy(i => i.imeKupca).ToList();
 
-                var kodoviJezika = mswMdl.KodoviJezika.OrderBy(i => i.kodJezika).ToList();
-				
-				mswMdl.DeklaracijeTipovi.OrderBy(i => i.naziv).ToList().ForEach(el => { DeklaracijeTipovi.Add(el); });
-                kodoviJezika.ForEach(el => { KodoviJezika.Add(el); });
+                    var kodoviJezika = mswMdl.KodoviJezika.OrderBy(i => i.kodJezika).ToList();
+					
+					mswMdl.DeklaracijeTipovi.OrderBy(i => i.naziv).ToList().ForEach(el => { DeklaracijeTipovi.Add(el); });
+                    kodoviJezika.ForEach(el => { KodoviJezika.Add(el); });
 
-                kupci.ForEach(el => { KupciList.Add((KupciModel)el); });
+                    kupci.ForEach(el => { KupciList.Add((KupciModel)el); });
+                }
+
+				ChangesPending = false;
             }
-
-			ChangesPending = false;
+            catch (Exception ex)
+            {
+                StatusMessage = "Došlo je do problema prilikom učitavanja podataka iz baze. "
+                    + ExceptionProcessing.ExtractMessage(ex);
+            }
         }
 
 		private void SaveData()

@@ -46,8 +46,8 @@ namespace MSWData.Performanse
     }
 
     /// <summary>
-    /// One activity of one worker: up to four measures and the sum of their points. As in the
-    /// Excel export's SUM per activity, only poen is summed; poen_p is shown but not summed.
+    /// One activity of one worker: up to four measures and the sum of their points, poen and
+    /// poen_p, as the Excel export sums both point columns per activity.
     /// </summary>
     public class SkupPodataka
     {
@@ -64,7 +64,7 @@ namespace MSWData.Performanse
 
         private static decimal Poeni(PTuple t)
         {
-            return t == null ? 0 : t.poen;
+            return t == null ? 0 : t.poen + t.poen_p;
         }
     }
 }

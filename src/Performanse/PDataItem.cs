@@ -10,7 +10,7 @@ namespace SupervisorDashboards.Performanse {
     /// from the counts, so whoever fills an item must assign each of those figures itself and keep
     /// them consistent. The only value computed by the class is PoenaPoSatu.
     /// </summary>
-    public class PDataItem {
+    public class PDataItem : INotifyPropertyChanged {
         #region polja
         /// <summary>
         /// Null is accepted; nothing in this class depends on the ID having a value.

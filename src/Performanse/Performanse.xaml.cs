@@ -1524,7 +1524,15 @@ namespace SupervisorDashboards.Performanse
         
         private async void OsveziD_OnClick(object sender, RoutedEventArgs e)
         {
-            await LoadData();
+            try
+            {
+                await LoadData();
+            }
+            catch (Exception ex)
+            {
+                IsDataLoading = false;
+                MessageBox.Show("Došlo je do problema prilikom učitavanja podataka. " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -1534,8 +1542,16 @@ namespace SupervisorDashboards.Performanse
         /// </summary>
         private async void OSveziK_OnClick(object sender, RoutedEventArgs e)
         {
-            SaveKList();
-            await LoadData();
+            try
+            {
+                SaveKList();
+                await LoadData();
+            }
+            catch (Exception ex)
+            {
+                IsDataLoading = false;
+                MessageBox.Show("Došlo je do problema prilikom učitavanja podataka. " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -1766,12 +1782,6 @@ namespace SupervisorDashboards.Performanse
                                 range.StyleName = sLUlaganje.Name;
                                 range.Value = "Prijem robe na mobilnim terminalima - ispravno.";
                             }
-                            using (var rg = ews.Cells[1, n2, 1, crDate])
-                            {
-                                rg.Merge = true;
-                                rg.StyleName = sUlaganje.Name;
-                                rg.Value = "Prijem robe";
-                            }
                         }
 
                         n0 = ++crDate;
@@ -1801,12 +1811,20 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         if (!alterate)
+                        {
                             using (var range = ews.Cells[2, n0, 2, crDate])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLUlaganje.Name;
                                 range.Value = "Prijem robe na mobilnim terminalima - višak.";
                             }
+                            using (var rg = ews.Cells[1, n2, 1, crDate])
+                            {
+                                rg.Merge = true;
+                                rg.StyleName = sUlaganje.Name;
+                                rg.Value = "Prijem robe";
+                            }
+                        }
 
                         n0 = ++crDate;
                         // n2 marks where a row-1 super-group starts: 3 for receipt, 27 for
@@ -2124,6 +2142,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = KList[(short)54].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
 
                         ews.Cells[cc, ++crDate].Value = KList[(short)64].value;
                         ews.Cells[cc, ++crDate].Formula =
@@ -2140,6 +2159,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = KList[(short)74].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
 
                         ews.Cells[cc, ++crDate].Value = KList[(short)84].value;
                         ews.Cells[cc, ++crDate].Formula =
@@ -2166,11 +2186,13 @@ namespace SupervisorDashboards.Performanse
 
                     // AutoFit covers rows 3 to the last totals row and columns 1 to p. Both p and
                     // n1 come from the last operator, so with an empty list they keep their
-                    // initial zeros. Columns p + 1 and p + 2 are outside the fitted range.
-                    using (var range = ews.Cells[3, 1, n1 + 1, p])
-                    {
-                        range.AutoFitColumns();
-                    }
+                    // initial zeros and the fit is skipped. Columns p + 1 and p + 2 are outside
+                    // the fitted range.
+                    if (p > 0)
+                        using (var range = ews.Cells[3, 1, n1 + 1, p])
+                        {
+                            range.AutoFitColumns();
+                        }
 
                     // The file is chosen only after the whole workbook has been built. Cancelling
                     // returns null, and the workbook is then dropped without being saved.
@@ -2194,10 +2216,9 @@ namespace SupervisorDashboards.Performanse
             {
                 string filePath = null;
 
-                System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
-                openFileDialog.Multiselect = false;
-                // CheckFileExists is off so a new file name can be typed. Because this is an open
-                // dialog, an existing file can be picked without an overwrite prompt.
+                System.Windows.Forms.SaveFileDialog openFileDialog = new System.Windows.Forms.SaveFileDialog();
+                // CheckFileExists is off so a new file name can be typed. Picking an existing file
+                // asks before it is overwritten.
                 openFileDialog.CheckFileExists = false;
                 openFileDialog.Filter = "Excel fajl|*.xlsx";
                 openFileDialog.InitialDirectory = Preferences.dataPath;

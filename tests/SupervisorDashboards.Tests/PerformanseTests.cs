@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using MSWData.Performanse;
 using SupervisorDashboards.Performanse;
 using Xunit;
@@ -50,7 +52,7 @@ namespace SupervisorDashboards.Tests
                 BrojLinija = null
             };
 
-            Assert.Equal(85m + 10m, skup.zbirPoena);
+            Assert.Equal(85m + 170m + 10m, skup.zbirPoena);
             Assert.Equal(0m, new SkupPodataka().zbirPoena);
         }
 
@@ -60,7 +62,11 @@ namespace SupervisorDashboards.Tests
             var red = new PDataItem { TotalPoena = 42, TotalVremena = 7.5m };
             Assert.Equal(5.6m, red.PoenaPoSatu);
 
+            // The grid binds through INotifyPropertyChanged, so the rate it shows follows the totals.
+            var promene = new List<string>();
+            ((INotifyPropertyChanged)red).PropertyChanged += (s, e) => promene.Add(e.PropertyName);
             red.TotalVremena = 0;
+            Assert.Contains("PoenaPoSatu", promene);
             Assert.Equal(0m, red.PoenaPoSatu);
         }
     }

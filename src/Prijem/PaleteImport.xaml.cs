@@ -203,9 +203,10 @@ namespace SupervisorDashboards.Prijem
                 var pridobid = this.PriDobID.Value;
 
                 // Clearing loadTask in the continuation lets Dalje start a new load. A click while
-                // a load is running is ignored.
+                // a load is running is ignored. The continuation runs on the UI thread, so it
+                // clears loadTask only after this assignment, even when the load ends at once.
                 loadTask = Task.Run( () => RunUcitavanje( fpath, pridobid, bispdob, cts.Token ) )
-                               .ContinueWith( state => loadTask = null );
+                               .ContinueWith( state => loadTask = null, TaskScheduler.FromCurrentSynchronizationContext() );
 
             }                       
         }
@@ -431,29 +432,6 @@ namespace SupervisorDashboards.Prijem
                 {
                     using ( var mdl = ModelFactory.getMSWModel() )
                     {
-
-                        Dispatcher.Invoke( () =>
-                                           {
-                                               ProgressIsIndeterminate = true;
-                                               ProgressMessage = $"Uklanjaju se stari podaci o paletama...";
-                                           } );
-
-                        // Old pallets are removed for every priDobID found in the rows, not only
-                        // for PriDobID.
-                        var pdlist = paleteRedModels.Select( i => i.priDobID ).Distinct().ToList();
-
-                        // Removing each pallet is done in its own context, and the removal is
-                        // saved before the context that inserts the new pallets is opened.
-                        foreach ( var pl in mdl.Palete.Where( pl => pdlist.Contains( pl.priDobID ) ) )
-                        {
-                            mdl.Palete.Remove( pl );
-                        }
-
-                        mdl.SaveChanges();
-                    }
-
-                    using ( var mdl = ModelFactory.getMSWModel() )
-                    {
                         Dispatcher.Invoke( () =>
                                            {
                                                ProgressIsIndeterminate = true;
@@ -477,6 +455,25 @@ namespace SupervisorDashboards.Prijem
                         // Artikal has no match in Artikli is dropped and creates no pallet item.
                         using ( var tran = mdl.Database.BeginTransaction() )
                         {
+                            Dispatcher.Invoke( () =>
+                                               {
+                                                   ProgressIsIndeterminate = true;
+                                                   ProgressMessage = $"Uklanjaju se stari podaci o paletama...";
+                                               } );
+
+                            // Old pallets are removed for every priDobID found in the rows, not only
+                            // for PriDobID.
+                            var pdlist = paleteRedModels.Select( i => i.priDobID ).Distinct().ToList();
+
+                            // The removal is saved inside the same transaction as the new pallets,
+                            // so a failed save keeps the old ones.
+                            foreach ( var pl in mdl.Palete.Where( pl => pdlist.Contains( pl.priDobID ) ) )
+                            {
+                                mdl.Palete.Remove( pl );
+                            }
+
+                            mdl.SaveChanges();
+
                             var rezlst = res.ToList();
 
                             rowCnt = rezlst.Count;

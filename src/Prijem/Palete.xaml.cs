@@ -117,16 +117,16 @@ namespace SupervisorDashboards.Prijem
             try
             {
                 cts = new CancellationTokenSource();
+                var token = cts.Token;
                 if (chMonitor == null)
                 {
                     // Only one monitor loop may run at a time. If a monitor is already set, the
                     // code throws, and the outer catch only traces the error.
                     chMonitor = Task.Run(async () =>
                     {
-                        // The loop tests the token captured in cts at each pass. If
-                        // StartChangeMonitoring runs again, cts is replaced, and this loop then
-                        // reads the new source rather than its own.
-                        while (!cts.Token.IsCancellationRequested)
+                        // The loop tests its own token at each pass, so a later
+                        // StartChangeMonitoring, which replaces cts, does not keep it running.
+                        while (!token.IsCancellationRequested)
                         {
                             try
                             {
@@ -179,12 +179,13 @@ namespace SupervisorDashboards.Prijem
                             }
                             catch (Exception e)
                             {
-                                // An exception here ends the loop and faults the task. Nothing in
-                                // this class observes that task.
-                                throw e;
+                                // A failed pass is traced and the loop polls again after the
+                                // usual 500 ms, so a transient error does not end detection.
+                                Trace.TraceError("Problem prilikom detekcije promena. " + e.ExtractMessage());
+                                await Task.Delay(500);
                             }
                         }
-                    }, cts.Token);
+                    }, token);
                 }
                 else
                 {
@@ -389,6 +390,7 @@ namespace SupervisorDashboards.Prijem
             if (!disposedValue)
             {
                 StopChangeMonitoring();
+                cts?.Dispose();
                 disposedValue = true;
             }
         }

@@ -162,7 +162,8 @@ namespace SupervisorDashboards.Prijem
                 // The constructor always assigns PriDobID, so .Value does not throw here.
                 var pridobid = PriDobID.Value;
                 loadTask = Task.Run(
-                    () => { RunUcitavanje(fpath, pridobid, bispdob, cts.Token); }).ContinueWith(state => { loadTask = null; });
+                    () => { RunUcitavanje(fpath, pridobid, bispdob, cts.Token); }).ContinueWith(state => { loadTask = null; },
+                    TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
@@ -518,7 +519,8 @@ namespace SupervisorDashboards.Prijem
         {
             try
             {
-                // An empty list writes nothing and does not raise the closing signal.
+                // An empty list writes nothing. The closing signal is raised by the continuation in
+                // Potvrdi once the save has not faulted.
                 if (paleteRedModels.Any())
                 {
                     using (var container = ModelFactory.getMSWModel())
@@ -538,8 +540,6 @@ namespace SupervisorDashboards.Prijem
                         // All rows are written in one SaveChanges call, so either every row is
                         // stored or none is.
                         container.SaveChanges();
-
-                        this.Dispatcher.Invoke(OnClosingSignal);
                     }
                 }
             }

@@ -234,21 +234,35 @@ namespace SupervisorDashboards.Prijem
             T ttt = base[index];
             int inKey = getKey((IDirektnoOdvajanjeKey)ttt);
             base.RemoveItem(index);
-            // Removing any row with a given doID drops that key, even if another row with the same
-            // doID remains.
-            if (_inDic.ContainsKey(inKey))
-            {
-                _inDic.Remove(inKey);
-            }
+            odindeksiraj(ttt);
         }
         protected override void SetItem(int index, T item)
         {
             int inKey = getKey((IDirektnoOdvajanjeKey)item);
+            T stari = base[index];
             base.SetItem(index, item);
-            // The index is updated only when the new item's doID is already indexed.
-            if (_inDic.ContainsKey(inKey))
+            odindeksiraj(stari);
+            // As on insert, the index points to the row set last among rows with equal doID.
+            _inDic[inKey] = item;
+        }
+
+        /// <summary>
+        /// Called after a row left the list. When the index pointed to it, its doID moves to the
+        /// last row that still has it, or is dropped when no such row remains.
+        /// </summary>
+        private void odindeksiraj(T stari)
+        {
+            int inKey = getKey((IDirektnoOdvajanjeKey)stari);
+            if (_inDic.ContainsKey(inKey) && ReferenceEquals(_inDic[inKey], stari))
             {
-                _inDic[inKey] = item;
+                _inDic.Remove(inKey);
+                foreach (T ite in this)
+                {
+                    if (getKey((IDirektnoOdvajanjeKey)ite) == inKey)
+                    {
+                        _inDic[inKey] = ite;
+                    }
+                }
             }
         }
         public T getItemByKey(int key)
@@ -301,19 +315,19 @@ namespace SupervisorDashboards.Prijem
         }
 
         /// <summary>
-        /// This does nothing unless the doID is already indexed. Only the first list row with that
-        /// doID is replaced.
+        /// This does nothing unless the doID is already indexed. The row the index points to is
+        /// replaced.
         /// </summary>
         public void setItemByKey(T rmtItm)
         {
             int inKey = getKey((IDirektnoOdvajanjeKey)rmtItm);
             if (_inDic.ContainsKey(inKey))
             {
-                _inDic[inKey] = rmtItm;
+                T indeksirana = _inDic[inKey];
                 for (int i = 0; i < this.Count; i++)
                 {
                     var ite = base[i];
-                    if (getKey((IDirektnoOdvajanjeKey)ite) == getKey((IDirektnoOdvajanjeKey)rmtItm))
+                    if (ReferenceEquals(ite, indeksirana))
                     {
                         // Assigning through the indexer goes via SetItem, which raises the Replace
                         // notification and refreshes the index entry.

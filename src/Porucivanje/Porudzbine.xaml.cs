@@ -89,11 +89,12 @@ namespace SupervisorDashboards.Porucivanje
             try
             {
                 Cursor = Cursors.Wait;
-                var db = ModelFactory.getMSWModel();
+                using var db = ModelFactory.getMSWModel();
 
                 // The list is cleared before the query is awaited, so the grid stays empty while
                 // loading. If the query fails, the list stays empty and the error appears in
-                // StatusMessage.
+                // StatusMessage. It is cleared again after the await, so when two loads overlap
+                // only the rows of the one that ends last stay.
                 PorudzbineList.Clear();
 
                 if (ShowSamoAktivne)
@@ -102,7 +103,7 @@ namespace SupervisorDashboards.Porucivanje
                     // comes first, then 2, 3 and 4. Within each status, orders without a group
                     // come before grouped ones, because false sorts before true. The rest is
                     // ordered by group and then by order number.
-                    foreach (var item in await db.PorudzbineHederi
+                    var lista = await db.PorudzbineHederi
                                  .Where(i => i.PorudzbineSignalling.orgjedID == DataProvider.Session.User.OrgJedinice && i.PorudzbineSignalling.stID < 5)
                                  .OrderByDescending(i => i.PorudzbineSignalling.stID == 1)
                                  .ThenByDescending(i => i.PorudzbineSignalling.stID == 2)
@@ -111,7 +112,9 @@ namespace SupervisorDashboards.Porucivanje
                                  .ThenBy(i => i.pgrupaID.HasValue)
                                  .ThenBy(i => i.pgrupaID).ThenBy(i => i.brojporudzbine)
                                  .Select(i => new PorudzbinaModel() { pID = i.pID, pgrupaID = i.pgrupaID, brojporudzbine = i.brojporudzbine })
-                                 .ToListAsync())
+                                 .ToListAsync();
+                    PorudzbineList.Clear();
+                    foreach (var item in lista)
                     {
                         PorudzbineList.Add(item);
                     }
@@ -120,9 +123,11 @@ namespace SupervisorDashboards.Porucivanje
                 {
                     // With the filter off, every order is listed regardless of unit or status,
                     // ordered only by order number.
-                    foreach (var item in await db.PorudzbineHederi.OrderBy(i => i.brojporudzbine)
+                    var lista = await db.PorudzbineHederi.OrderBy(i => i.brojporudzbine)
                                  .Select(i => new PorudzbinaModel() { pID = i.pID, pgrupaID = i.pgrupaID, brojporudzbine = i.brojporudzbine })
-                                 .ToListAsync())
+                                 .ToListAsync();
+                    PorudzbineList.Clear();
+                    foreach (var item in lista)
                         PorudzbineList.Add(item);
                 }
 
@@ -342,10 +347,10 @@ namespace SupervisorDashboards.Porucivanje
                     StatusMessage = "Osvežavava se lista...";
 
                     // The list is reloaded before the overlay is closed. If an error is thrown
-                    // earlier, the dialog stays open with the message.
+                    // earlier, the dialog stays open with the message. LoadPorudzbine clears the
+                    // status when it succeeds and leaves its error otherwise.
                     await LoadPorudzbine();
                     ClearOverlay();
-                    StatusMessage = null;
                 }
                 catch (Exception e)
                 {

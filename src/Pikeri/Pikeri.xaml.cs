@@ -98,7 +98,7 @@ namespace SupervisorDashboards.Pikeri
         }
 
         /// <summary>
-        /// Rows with no UID open nothing, and any failure in this handler is dropped silently.
+        /// Rows with no UID open nothing, and a failure in this handler is shown in a message box.
         /// </summary>
         private void ctl_korisnik_MouseUp(object sender, MouseButtonEventArgs e)
         {
@@ -115,9 +115,9 @@ namespace SupervisorDashboards.Pikeri
                 }
 
             }
-            catch (Exception)
+            catch (Exception x)
             {
-
+                MessageBox.Show(x.Message);
             }
         }
 
@@ -149,9 +149,9 @@ namespace SupervisorDashboards.Pikeri
                 }
 
             }
-            catch (Exception)
+            catch (Exception x)
             {
-
+                MessageBox.Show(x.Message);
             }
         }
     }

@@ -2216,16 +2216,16 @@ namespace SupervisorDashboards.Performanse
             {
                 string filePath = null;
 
-                System.Windows.Forms.SaveFileDialog openFileDialog = new System.Windows.Forms.SaveFileDialog();
+                System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
                 // CheckFileExists is off so a new file name can be typed. Picking an existing file
                 // asks before it is overwritten.
-                openFileDialog.CheckFileExists = false;
-                openFileDialog.Filter = "Excel fajl|*.xlsx";
-                openFileDialog.InitialDirectory = Preferences.dataPath;
+                saveFileDialog.CheckFileExists = false;
+                saveFileDialog.Filter = "Excel fajl|*.xlsx";
+                saveFileDialog.InitialDirectory = Preferences.dataPath;
 
-                if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    filePath = openFileDialog.FileName;
+                    filePath = saveFileDialog.FileName;
 
                     if (!String.IsNullOrEmpty(filePath))
                     {

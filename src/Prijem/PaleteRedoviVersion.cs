@@ -30,15 +30,10 @@ namespace SupervisorDashboards.Prijem
         return false;
       }
 
-      const int match = 1;
-      bool result = false;
       PaleteRedoviVersion o = (PaleteRedoviVersion)obj;
 
-      result =
-        match == 1 && o.PS_Count == this.PS_Count && o.PA_Count == this.PA_Count && o.PT_Count == this.PT_Count
+      return o.PS_Count == this.PS_Count && o.PA_Count == this.PA_Count && o.PT_Count == this.PT_Count
         && o.PS_MaxV == this.PS_MaxV && o.PA_MaxV == this.PA_MaxV && o.PT_MaxV == this.PT_MaxV;
-
-      return result;
 
     }
   }

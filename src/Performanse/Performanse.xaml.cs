@@ -328,7 +328,6 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     // The dictionary indexer throws KeyNotFoundException when a uID is not in
                     // Korisnici; ?. covers only a null entry.
                     nitm.operater = users[uid]?.ime;
@@ -339,7 +338,7 @@ namespace SupervisorDashboards.Performanse
                 {
                     // Always found, because a uID enters loaded in the same step that adds its row
                     // to KDataList.
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -385,14 +384,13 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     nitm.operater = users[uid]?.ime;
                     nitm.Koeficijenti = KList;
                     KDataList.Add(nitm);
                 }
                 else
                 {
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -435,14 +433,13 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     nitm.operater = users[uid]?.ime;
                     nitm.Koeficijenti = KList;
                     KDataList.Add(nitm);
                 }
                 else
                 {
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -484,14 +481,13 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     nitm.operater = users[uid]?.ime;
                     nitm.Koeficijenti = KList;
                     KDataList.Add(nitm);
                 }
                 else
                 {
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -533,14 +529,13 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     nitm.operater = users[uid]?.ime;
                     nitm.Koeficijenti = KList;
                     KDataList.Add(nitm);
                 }
                 else
                 {
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -598,14 +593,13 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     nitm.operater = users[uid]?.ime;
                     nitm.Koeficijenti = KList;
                     KDataList.Add(nitm);
                 }
                 else
                 {
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -662,14 +656,13 @@ namespace SupervisorDashboards.Performanse
                 {
                     loaded.Add(uid);
                     nitm = new PDataItem(){uID = uid};
-                    nitm.uID = uid;
                     nitm.operater = users[uid]?.ime;
                     nitm.Koeficijenti = KList;
                     KDataList.Add(nitm);
                 }
                 else
                 {
-                    nitm = KDataList.Where(i => (int?)i.uID == uid).FirstOrDefault();
+                    nitm = KDataList.Where(i => i.uID == uid).FirstOrDefault();
                 }
 
                 var val = itm.Value;
@@ -786,10 +779,10 @@ namespace SupervisorDashboards.Performanse
                         // control.
                         Dispatcher.Invoke(() =>
                         {
-                            k11 = KList[(Int16)11].value;
-                            k12 = KList[(Int16)12].value;
-                            k13 = KList[(Int16)13].value;
-                            k14 = KList[(Int16)14].value;
+                            k11 = KList[11].value;
+                            k12 = KList[12].value;
+                            k13 = KList[13].value;
+                            k14 = KList[14].value;
                         });
 
                         foreach (DataRow row in dtbl.Rows)
@@ -904,16 +897,16 @@ namespace SupervisorDashboards.Performanse
 
                         Dispatcher.Invoke(() =>
                         {
-                            k51 = KList[(Int16)51].value;
-                            k52 = KList[(Int16)52].value;
-                            k53 = KList[(Int16)53].value;
-                            k54 = KList[(Int16)54].value;
+                            k51 = KList[51].value;
+                            k52 = KList[52].value;
+                            k53 = KList[53].value;
+                            k54 = KList[54].value;
 
-                            k61 = KList[(Int16)61].value;
-                            k62 = KList[(Int16)62].value;
-                            k63 = KList[(Int16)63].value;
-                            k64 = KList[(Int16)64].value;
-                            k65 = KList[(Int16)65].value;
+                            k61 = KList[61].value;
+                            k62 = KList[62].value;
+                            k63 = KList[63].value;
+                            k64 = KList[64].value;
+                            k65 = KList[65].value;
                         });
 
                         foreach (DataRow row in dtbl.Rows)
@@ -1025,10 +1018,10 @@ namespace SupervisorDashboards.Performanse
 
                         Dispatcher.Invoke(() =>
                         {
-                            k21 = KList[(Int16)21].value;
-                            k22 = KList[(Int16)22].value;
-                            k23 = KList[(Int16)23].value;
-                            k24 = KList[(Int16)24].value;
+                            k21 = KList[21].value;
+                            k22 = KList[22].value;
+                            k23 = KList[23].value;
+                            k24 = KList[24].value;
                         });
 
                         foreach (DataRow row in dtbl.Rows)
@@ -1136,10 +1129,10 @@ namespace SupervisorDashboards.Performanse
 
                         Dispatcher.Invoke(() =>
                         {
-                            k31 = KList[(Int16)31].value;
-                            k32 = KList[(Int16)32].value;
-                            k33 = KList[(Int16)33].value;
-                            k34 = KList[(Int16)34].value;
+                            k31 = KList[31].value;
+                            k32 = KList[32].value;
+                            k33 = KList[33].value;
+                            k34 = KList[34].value;
                         });
 
                         foreach (DataRow row in dtbl.Rows)
@@ -1246,10 +1239,10 @@ namespace SupervisorDashboards.Performanse
 
                         Dispatcher.Invoke(() =>
                         {
-                            k41 = KList[(Int16)41].value;
-                            k42 = KList[(Int16)42].value;
-                            k43 = KList[(Int16)43].value;
-                            k44 = KList[(Int16)44].value;
+                            k41 = KList[41].value;
+                            k42 = KList[42].value;
+                            k43 = KList[43].value;
+                            k44 = KList[44].value;
                         });
 
 
@@ -1358,15 +1351,15 @@ namespace SupervisorDashboards.Performanse
 
                         Dispatcher.Invoke(() =>
                         {
-                            k71 = KList[(Int16)71].value;
-                            k72 = KList[(Int16)72].value;
-                            k73 = KList[(Int16)73].value;
-                            k74 = KList[(Int16)74].value;
+                            k71 = KList[71].value;
+                            k72 = KList[72].value;
+                            k73 = KList[73].value;
+                            k74 = KList[74].value;
 
-                            k81 = KList[(Int16)81].value;
-                            k82 = KList[(Int16)82].value;
-                            k83 = KList[(Int16)83].value;
-                            k84 = KList[(Int16)84].value;
+                            k81 = KList[81].value;
+                            k82 = KList[82].value;
+                            k83 = KList[83].value;
+                            k84 = KList[84].value;
                         });
 
                         foreach (DataRow row in dtbl.Rows)
@@ -1475,8 +1468,8 @@ namespace SupervisorDashboards.Performanse
 
                         Dispatcher.Invoke(() =>
                         {
-                            k91 = KList[(Int16)91].value;
-                            k92 = KList[(Int16)92].value;
+                            k91 = KList[91].value;
+                            k92 = KList[92].value;
                         });
 
                         foreach (DataRow row in dtbl.Rows)
@@ -1738,7 +1731,7 @@ namespace SupervisorDashboards.Performanse
                         // Coefficient cells take the KList values as they are at export time.
                         // Boxes edited since the last load are exported with their new values, so
                         // the sheet's points can differ from the grid.
-                        ews.Cells[cc, ++crDate].Value = KList[(short)11].value;
+                        ews.Cells[cc, ++crDate].Value = KList[11].value;
                         // Receipt points are fulfilled × coefficient. At this point crDate − 4 is
                         // the Ispunjeno column and crDate − 1 the coefficient cell just written.
                         // The per-hour value is shown but does not enter the formula, e.g. 120
@@ -1771,7 +1764,7 @@ namespace SupervisorDashboards.Performanse
                         sumAddresses.Add(ews.Cells[cc, crDate]);
 
                         ews.Cells[cc, ++crDate].Value = item.UMOk_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)21].value;
+                        ews.Cells[cc, ++crDate].Value = KList[21].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         if (!alterate)
@@ -1790,7 +1783,7 @@ namespace SupervisorDashboards.Performanse
                         sumAddresses.Add(ews.Cells[cc, crDate]);
 
                         ews.Cells[cc, ++crDate].Value = item.UMMo_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)31].value;
+                        ews.Cells[cc, ++crDate].Value = KList[31].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         if (!alterate)
@@ -1807,7 +1800,7 @@ namespace SupervisorDashboards.Performanse
                         sumAddresses.Add(ews.Cells[cc, crDate]);
 
                         ews.Cells[cc, ++crDate].Value = item.UMVi_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)41].value;
+                        ews.Cells[cc, ++crDate].Value = KList[41].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         if (!alterate)
@@ -1837,14 +1830,14 @@ namespace SupervisorDashboards.Performanse
                         sumAddresses.Add(ews.Cells[cc, crDate]);
 
                         ews.Cells[cc, ++crDate].Value = item.ISTN_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)51].value;
+                        ews.Cells[cc, ++crDate].Value = KList[51].value;
                         // In dispatch blocks the first point column multiplies Ispunjeno % (crDate
                         // − 4) by the 5x or 7x coefficient, e.g. 85 × 2 = 170, not the raw
                         // fulfilled count.
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)61].value;
+                        ews.Cells[cc, ++crDate].Value = KList[61].value;
                         // The second point column reaches back seven columns to Ispunjeno and
                         // multiplies it by the 6x or 8x coefficient just written, e.g. 300 × 0.5 =
                         // 150. Adding or removing a column anywhere in a dispatch block shifts
@@ -1867,11 +1860,11 @@ namespace SupervisorDashboards.Performanse
                         sumAddresses.Add(ews.Cells[cc, crDate]);
 
                         ews.Cells[cc, ++crDate].Value = item.ISMo_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)71].value;
+                        ews.Cells[cc, ++crDate].Value = KList[71].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)81].value;
+                        ews.Cells[cc, ++crDate].Value = KList[81].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         if (!alterate)
@@ -1897,7 +1890,7 @@ namespace SupervisorDashboards.Performanse
                         sumAddresses.Add(ews.Cells[cc, crDate]);
 
                         ews.Cells[cc, ++crDate].Value = item.POMo_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)91].value;
+                        ews.Cells[cc, ++crDate].Value = KList[91].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         if (!alterate)
@@ -1961,7 +1954,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.US_tezina_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.US_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)12].value;
+                        ews.Cells[cc, ++crDate].Value = KList[12].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         
@@ -1969,7 +1962,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.UMOk_tezina_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)22].value;
+                        ews.Cells[cc, ++crDate].Value = KList[22].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -1977,7 +1970,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.UMMo_tezina_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)32].value;
+                        ews.Cells[cc, ++crDate].Value = KList[32].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -1985,7 +1978,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.UMVi_tezina_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)42].value;
+                        ews.Cells[cc, ++crDate].Value = KList[42].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -1996,11 +1989,11 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.ISTN_tezina_ispProc;
                         ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.ISTN_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)52].value;
+                        ews.Cells[cc, ++crDate].Value = KList[52].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)62].value;
+                        ews.Cells[cc, ++crDate].Value = KList[62].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -2011,11 +2004,11 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.ISMo_tezina_ispProc;
                         ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.ISMo_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)72].value;
+                        ews.Cells[cc, ++crDate].Value = KList[72].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)82].value;
+                        ews.Cells[cc, ++crDate].Value = KList[82].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -2024,7 +2017,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.POMo_tezina_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.POMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.POMo_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)92].value;
+                        ews.Cells[cc, ++crDate].Value = KList[92].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -2044,28 +2037,28 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.US_brojLinija_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.US_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)13].value;
+                        ews.Cells[cc, ++crDate].Value = KList[13].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ++crDate;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_brojLinija_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)23].value;
+                        ews.Cells[cc, ++crDate].Value = KList[23].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ++crDate;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_brojLinija_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)33].value;
+                        ews.Cells[cc, ++crDate].Value = KList[33].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ++crDate;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_brojLinija_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)43].value;
+                        ews.Cells[cc, ++crDate].Value = KList[43].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -2075,11 +2068,11 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.ISTN_brojLinija_ispProc;
                         ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.ISTN_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)53].value;
+                        ews.Cells[cc, ++crDate].Value = KList[53].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)63].value;
+                        ews.Cells[cc, ++crDate].Value = KList[63].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -2090,11 +2083,11 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.ISMo_brojLinija_ispProc;
                         ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.ISMo_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)73].value;
+                        ews.Cells[cc, ++crDate].Value = KList[73].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)83].value;
+                        ews.Cells[cc, ++crDate].Value = KList[83].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
 
@@ -2103,7 +2096,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.US_brojDokumenata_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.US_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)14].value;
+                        ews.Cells[cc, ++crDate].Value = KList[14].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         // With cc on the documents row, cc + 1 is the totals row. The last point
@@ -2113,7 +2106,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.UMOk_brojDokumenata_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMOk_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)24].value;
+                        ews.Cells[cc, ++crDate].Value = KList[24].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
@@ -2121,7 +2114,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.UMMo_brojDokumenata_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMMo_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)34].value;
+                        ews.Cells[cc, ++crDate].Value = KList[34].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
@@ -2129,7 +2122,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.UMVi_brojDokumenata_ispunjeno;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.UMVi_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)44].value;
+                        ews.Cells[cc, ++crDate].Value = KList[44].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
@@ -2139,12 +2132,12 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.ISTN_brojDokumenata_ispProc;
                         ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.ISTN_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)54].value;
+                        ews.Cells[cc, ++crDate].Value = KList[54].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)64].value;
+                        ews.Cells[cc, ++crDate].Value = KList[64].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
@@ -2156,12 +2149,12 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[cc, ++crDate].Value = item.ISMo_brojDokumenata_ispProc;
                         ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
                         ews.Cells[cc, ++crDate].Value = item.ISMo_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[(short)74].value;
+                        ews.Cells[cc, ++crDate].Value = KList[74].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
 
-                        ews.Cells[cc, ++crDate].Value = KList[(short)84].value;
+                        ews.Cells[cc, ++crDate].Value = KList[84].value;
                         ews.Cells[cc, ++crDate].Formula =
                             ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
                         ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";

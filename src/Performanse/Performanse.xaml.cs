@@ -284,7 +284,7 @@ namespace SupervisorDashboards.Performanse
         private async Task LoadData()
         {
             // Turns ispunjeno_p into the figure shown under Ispunjeno %, e.g. 0.85 × 100 = 85.
-            int asv = 100;
+            int uProcente = 100;
             IsDataLoading = true;
             // The flag is cleared as the load starts, so date or coefficient changes made while it
             // runs raise it again.
@@ -562,10 +562,10 @@ namespace SupervisorDashboards.Performanse
 
                 nitm.ISTN_vremeTotal_H = val?.BrojPikova?.vremeH ?? 0;
 
-                nitm.ISTN_brojPikova_ispProc = (val?.BrojPikova?.ispunjeno_p ?? 0) * asv;
-                nitm.ISTN_tezina_ispProc = (val?.Masa?.ispunjeno_p ?? 0) * asv;
-                nitm.ISTN_brojLinija_ispProc = (val?.BrojLinija?.ispunjeno_p ?? 0) * asv;
-                nitm.ISTN_brojDokumenata_ispProc = (val?.BrojDokumenata?.ispunjeno_p ?? 0) * asv;
+                nitm.ISTN_brojPikova_ispProc = (val?.BrojPikova?.ispunjeno_p ?? 0) * uProcente;
+                nitm.ISTN_tezina_ispProc = (val?.Masa?.ispunjeno_p ?? 0) * uProcente;
+                nitm.ISTN_brojLinija_ispProc = (val?.BrojLinija?.ispunjeno_p ?? 0) * uProcente;
+                nitm.ISTN_brojDokumenata_ispProc = (val?.BrojDokumenata?.ispunjeno_p ?? 0) * uProcente;
 
                 nitm.ISTN_brojPikova_poen_p = val?.BrojPikova?.poen_p ?? 0;
                 nitm.ISTN_tezina_poen_p = val?.Masa?.poen_p ?? 0;
@@ -626,10 +626,10 @@ namespace SupervisorDashboards.Performanse
 
                 nitm.ISMo_vremeTotal_H = val?.BrojPikova?.vremeH ?? 0;
 
-                nitm.ISMo_brojPikova_ispProc = (val?.BrojPikova?.ispunjeno_p ?? 0) * asv;
-                nitm.ISMo_tezina_ispProc = (val?.Masa?.ispunjeno_p ?? 0) * asv;
-                nitm.ISMo_brojLinija_ispProc = (val?.BrojLinija?.ispunjeno_p ?? 0) * asv;
-                nitm.ISMo_brojDokumenata_ispProc = (val?.BrojDokumenata?.ispunjeno_p ?? 0) * asv;
+                nitm.ISMo_brojPikova_ispProc = (val?.BrojPikova?.ispunjeno_p ?? 0) * uProcente;
+                nitm.ISMo_tezina_ispProc = (val?.Masa?.ispunjeno_p ?? 0) * uProcente;
+                nitm.ISMo_brojLinija_ispProc = (val?.BrojLinija?.ispunjeno_p ?? 0) * uProcente;
+                nitm.ISMo_brojDokumenata_ispProc = (val?.BrojDokumenata?.ispunjeno_p ?? 0) * uProcente;
 
                 nitm.ISMo_brojPikova_poen_p = val?.BrojPikova?.poen_p ?? 0;
                 nitm.ISMo_tezina_poen_p = val?.Masa?.poen_p ?? 0;
@@ -1585,44 +1585,44 @@ namespace SupervisorDashboards.Performanse
             // its text.
             try 
             { 
-                using (ExcelPackage ent = new ExcelPackage()) 
+                using (ExcelPackage excelPackage = new ExcelPackage()) 
                 { 
-                    var alterate = false;
+                    var zaglavljeUpisano = false;
                     Color darkGreen = Color.DarkGreen, lightGreen = Color.LightGreen,
                         darkBlue = Color.DarkBlue, lightBlue = Color.LightBlue,
                         darkMagenta = Color.DarkMagenta,lightPink = Color.LightPink;
                     #region Style
-                    var sUlaganje = ent.Workbook.Styles.CreateNamedStyle("UlaganjeDark");
+                    var sUlaganje = excelPackage.Workbook.Styles.CreateNamedStyle("UlaganjeDark");
                     sUlaganje.Style.Fill.PatternType = ExcelFillStyle.Solid;
                     sUlaganje.Style.Font.Color.SetColor(Color.White);
                     sUlaganje.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     sUlaganje.Style.Fill.BackgroundColor.SetColor(darkGreen);
 
-                    var sIsporuka = ent.Workbook.Styles.CreateNamedStyle("IsporukaDark");
+                    var sIsporuka = excelPackage.Workbook.Styles.CreateNamedStyle("IsporukaDark");
                     sIsporuka.Style.Fill.PatternType = ExcelFillStyle.Solid;
                     sIsporuka.Style.Font.Color.SetColor(Color.White);
                     sIsporuka.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     sIsporuka.Style.Fill.BackgroundColor.SetColor(darkBlue);
 
-                    var sPopis = ent.Workbook.Styles.CreateNamedStyle("PopisDark");
+                    var sPopis = excelPackage.Workbook.Styles.CreateNamedStyle("PopisDark");
                     sPopis.Style.Fill.PatternType = ExcelFillStyle.Solid;
                     sPopis.Style.Font.Color.SetColor(Color.White);
                     sPopis.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     sPopis.Style.Fill.BackgroundColor.SetColor(darkMagenta);
 
-                    var sLUlaganje = ent.Workbook.Styles.CreateNamedStyle("UlaganjeLight");
+                    var sLUlaganje = excelPackage.Workbook.Styles.CreateNamedStyle("UlaganjeLight");
                     sLUlaganje.Style.Font.Color.SetColor(Color.Black);
                     sLUlaganje.Style.Fill.PatternType = ExcelFillStyle.Solid;
                     sLUlaganje.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     sLUlaganje.Style.Fill.BackgroundColor.SetColor(lightGreen);
 
-                    var sLIsporuka = ent.Workbook.Styles.CreateNamedStyle("IsporukaLight");
+                    var sLIsporuka = excelPackage.Workbook.Styles.CreateNamedStyle("IsporukaLight");
                     sLIsporuka.Style.Font.Color.SetColor(Color.Black);
                     sLIsporuka.Style.Fill.PatternType = ExcelFillStyle.Solid;
                     sLIsporuka.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     sLIsporuka.Style.Fill.BackgroundColor.SetColor(lightBlue);
 
-                    var sLPopis = ent.Workbook.Styles.CreateNamedStyle("PopisLight");
+                    var sLPopis = excelPackage.Workbook.Styles.CreateNamedStyle("PopisLight");
                     sLPopis.Style.Font.Color.SetColor(Color.Black);
                     sLPopis.Style.Fill.PatternType = ExcelFillStyle.Solid;
                     sLPopis.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
@@ -1632,9 +1632,9 @@ namespace SupervisorDashboards.Performanse
 
                     // The worksheet index on the next lines depends on this flag: with 1-based
                     // worksheets the first sheet is at index 1.
-                    ent.Compatibility.IsWorksheets1Based = true; 
-                    ent.Workbook.Worksheets.Add("Performanse pikera"); 
-                    var ews = ent.Workbook.Worksheets[ent.Compatibility.IsWorksheets1Based ? 1 : 0]; ews.Select(); 
+                    excelPackage.Compatibility.IsWorksheets1Based = true; 
+                    excelPackage.Workbook.Worksheets.Add("Performanse pikera"); 
+                    var ews = excelPackage.Workbook.Worksheets[excelPackage.Compatibility.IsWorksheets1Based ? 1 : 0]; ews.Select(); 
 
                      // The sheet's points are recomputed by spreadsheet formulas from the exported
                      // cells. TotalPoena, TotalVremena and the zbir_poena fields shown in the grid
@@ -1650,14 +1650,14 @@ namespace SupervisorDashboards.Performanse
                     // 38–46, labels 47, inventory 48–52, then total points, total time and points
                     // per hour in 53–55.
                     int cc = 3,
-                        crDate = 1,
-                        crBrojDokumenata = 1;
+                        kolona = 1,
+                        pocetnaKolona = 1;
                     int n0 = 0, n1 = 0, n2 = 0, p = 0;
 
                     List<OfficeOpenXml.ExcelAddress> sumAddresses = new List<OfficeOpenXml.ExcelAddress>();
 
                     //header
-                    using(var rng = ews.Cells[1, crDate, 2, 2])
+                    using(var rng = ews.Cells[1, kolona, 2, 2])
                     {
                         // The gray header block covers the uID and Operater columns in rows 1–2.
                         rng.Style.Fill.PatternType = ExcelFillStyle.Solid;
@@ -1678,74 +1678,74 @@ namespace SupervisorDashboards.Performanse
                         // emptied at the start of every block.
                         sumAddresses.Clear();
 
-                        crDate = 1;
-                        ews.Cells[cc, crDate].Value = item.uID;
-                        ews.Cells[cc, ++crDate].Value = item.operater;
+                        kolona = 1;
+                        ews.Cells[cc, kolona].Value = item.uID;
+                        ews.Cells[cc, ++kolona].Value = item.operater;
 
                         
                         // Row labels go in the column just before each activity block. In the data
-                        // rows, n0 = ++crDate and the bare ++crDate steps skip exactly these label
+                        // rows, n0 = ++kolona and the bare ++kolona steps skip exactly these label
                         // columns. The header writers and the data writers must therefore keep the
                         // same widths: five columns for receipt and inventory blocks, nine for
                         // dispatch blocks.
-                        GenerisiRowHeadere(ews, cc, ++crDate);
+                        GenerisiRowHeadere(ews, cc, ++kolona);
 
-                        crBrojDokumenata = crDate;
+                        pocetnaKolona = kolona;
                         for (int i = 0; i < 4; i++)
                         {
-                            crDate = GenerisiUS_ColHeadere(ews, cc, ++crDate, (short) (i + 1));
-                            GenerisiRowHeadere(ews, cc, ++crDate);
+                            kolona = GenerisiUS_ColHeadere(ews, cc, ++kolona, (short) (i + 1));
+                            GenerisiRowHeadere(ews, cc, ++kolona);
                         }
 
                         for (int i = 0; i < 2; i++)
                         {
-                            crDate = GenerisiIS_ColHeadere(ews, cc, ++crDate, (short)(i * 2 + 5), (short)(i * 2 + 6));
-                            GenerisiRowHeadere(ews, cc, ++crDate);
+                            kolona = GenerisiIS_ColHeadere(ews, cc, ++kolona, (short)(i * 2 + 5), (short)(i * 2 + 6));
+                            GenerisiRowHeadere(ews, cc, ++kolona);
                         }
 
-                        crDate = GenerisiPS_ColHeadere(ews, cc, ++crDate, 9);
+                        kolona = GenerisiPS_ColHeadere(ews, cc, ++kolona, 9);
 
                         // After the column names are written, the cursor goes back to the first
                         // label column, so each data row walks the same columns the header row
                         // laid out.
-                        crDate = crBrojDokumenata;
+                        kolona = pocetnaKolona;
 
                         // n1 is the picks row, the top of every column SUM in this block.
                         cc++;
                         n1 = cc;
-                        n0 = crDate;
-                        n2 = crDate;
+                        n0 = kolona;
+                        n2 = kolona;
                         // Receipt coefficients use the activity as tens and the row as units:
                         // 11–14 station, 21–24 correct, 31–34 shortage, 41–44 surplus. The units
                         // are 1 picks, 2 mass, 3 lines, 4 documents. Dispatch uses 5x/6x at
                         // stations and 7x/8x on MTS, and inventory uses 91 and 92.
-                        ews.Cells[cc, ++crDate].Value = item.US_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.US_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.US_vremeTotal_H;
                         // Only the picks row feeds time into sumAddresses. The same hours are
                         // repeated in the mass, lines and documents rows, so taking them once per
                         // activity keeps each activity's time from being counted four times in the
                         // total.
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.US_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = item.US_brojPikova_poSatu;
                         // Coefficient cells take the KList values as they are at export time.
                         // Boxes edited since the last load are exported with their new values, so
                         // the sheet's points can differ from the grid.
-                        ews.Cells[cc, ++crDate].Value = KList[11].value;
-                        // Receipt points are fulfilled × coefficient. At this point crDate − 4 is
-                        // the Ispunjeno column and crDate − 1 the coefficient cell just written.
+                        ews.Cells[cc, ++kolona].Value = KList[11].value;
+                        // Receipt points are fulfilled × coefficient. At this point kolona − 4 is
+                        // the Ispunjeno column and kolona − 1 the coefficient cell just written.
                         // The per-hour value is shown but does not enter the formula, e.g. 120
                         // picks with coefficient 1.5 give 180.
-                        ews.Cells[cc, ++crDate].Formula = ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Formula = ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
                         
                         // Rows 1 and 2 are one shared header for the whole sheet, so the merged
                         // group titles are written only while the first operator is processed.
-                        // alterate turns true at the end of that pass. Every operator block still
-                        // gets its own row of column names at cc.
-                        if (!alterate)
+                        // zaglavljeUpisano turns true at the end of that pass. Every operator block
+                        // still gets its own row of column names at cc.
+                        if (!zaglavljeUpisano)
                         {
-                            using (var range = ews.Cells[2, n0, 2, crDate])
+                            using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLUlaganje.Name;
@@ -1756,20 +1756,20 @@ namespace SupervisorDashboards.Performanse
                         // n0 marks the label column before the next block, so each group title in
                         // row 2 spans that label column plus the block's data columns, e.g. 9–14
                         // for MTS receipt correct.
-                        n0 = ++crDate;
+                        n0 = ++kolona;
                         
 
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_vremeTotal_H;
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[21].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        if (!alterate)
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[21].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        if (!zaglavljeUpisano)
                         {
-                                using (var range = ews.Cells[2, n0, 2, crDate])
+                                using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLUlaganje.Name;
@@ -1777,41 +1777,41 @@ namespace SupervisorDashboards.Performanse
                             }
                         }
 
-                        n0 = ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        n0 = ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_vremeTotal_H;
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[31].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        if (!alterate)
-                            using (var range = ews.Cells[2, n0, 2, crDate])
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[31].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        if (!zaglavljeUpisano)
+                            using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLUlaganje.Name;
                                 range.Value = "Prijem robe na mobilnim terminalima - manjak.";
                             }
 
-                        n0 = ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        n0 = ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_vremeTotal_H;
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[41].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        if (!alterate)
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[41].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        if (!zaglavljeUpisano)
                         {
-                            using (var range = ews.Cells[2, n0, 2, crDate])
+                            using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLUlaganje.Name;
                                 range.Value = "Prijem robe na mobilnim terminalima - višak.";
                             }
-                            using (var rg = ews.Cells[1, n2, 1, crDate])
+                            using (var rg = ews.Cells[1, n2, 1, kolona])
                             {
                                 rg.Merge = true;
                                 rg.StyleName = sUlaganje.Name;
@@ -1819,63 +1819,63 @@ namespace SupervisorDashboards.Performanse
                             }
                         }
 
-                        n0 = ++crDate;
+                        n0 = ++kolona;
                         // n2 marks where a row-1 super-group starts: 3 for receipt, 27 for
                         // dispatch, 47 for inventory.
-                        n2 = crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojPikova_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojPikova_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        n2 = kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojPikova_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojPikova_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_vremeTotal_H;
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[51].value;
-                        // In dispatch blocks the first point column multiplies Ispunjeno % (crDate
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[51].value;
+                        // In dispatch blocks the first point column multiplies Ispunjeno % (kolona
                         // − 4) by the 5x or 7x coefficient, e.g. 85 × 2 = 170, not the raw
                         // fulfilled count.
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[61].value;
+                        ews.Cells[cc, ++kolona].Value = KList[61].value;
                         // The second point column reaches back seven columns to Ispunjeno and
                         // multiplies it by the 6x or 8x coefficient just written, e.g. 300 × 0.5 =
                         // 150. Adding or removing a column anywhere in a dispatch block shifts
                         // both this offset and the one above.
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        if (!alterate)
-                            using (var range = ews.Cells[2, n0, 2, crDate])
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        if (!zaglavljeUpisano)
+                            using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLIsporuka.Name;
                                 range.Value = "Isporuka robe sa stanica";
                             }
 
-                        n0 = ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojPikova_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojPikova_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        n0 = ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojPikova_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojPikova_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_vremeTotal_H;
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[71].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[71].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[81].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        if (!alterate)
+                        ews.Cells[cc, ++kolona].Value = KList[81].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        if (!zaglavljeUpisano)
                         {
-                            using (var range = ews.Cells[2, n0, 2, crDate])
+                            using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLIsporuka.Name;
                                 range.Value = "Isporuka robe sa mobilnih terminala";
                             }
-                            using (var rg = ews.Cells[1, n2, 1, crDate])
+                            using (var rg = ews.Cells[1, n2, 1, kolona])
                             {
                                 rg.Merge = true;
                                 rg.StyleName = sIsporuka.Name;
@@ -1883,25 +1883,25 @@ namespace SupervisorDashboards.Performanse
                             }
                         }
 
-                        n0 = ++crDate;
-                        n2 = crDate;
-                        ews.Cells[cc, ++crDate].Value = item.POMo_brojPikova_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.POMo_vremeTotal_H;
-                        sumAddresses.Add(ews.Cells[cc, crDate]);
+                        n0 = ++kolona;
+                        n2 = kolona;
+                        ews.Cells[cc, ++kolona].Value = item.POMo_brojPikova_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.POMo_vremeTotal_H;
+                        sumAddresses.Add(ews.Cells[cc, kolona]);
 
-                        ews.Cells[cc, ++crDate].Value = item.POMo_brojPikova_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[91].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        if (!alterate)
+                        ews.Cells[cc, ++kolona].Value = item.POMo_brojPikova_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[91].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        if (!zaglavljeUpisano)
                         {
-                            using (var range = ews.Cells[2, n0, 2, crDate])
+                            using (var range = ews.Cells[2, n0, 2, kolona])
                             {
                                 range.Merge = true;
                                 range.StyleName = sLPopis.Name;
                                 range.Value = "Popis robe na mobilnim terminalima"; 
                             }
-                            using (var rg = ews.Cells[1, n2, 1, crDate])
+                            using (var rg = ews.Cells[1, n2, 1, kolona])
                             {
                                 rg.Merge = true;
                                 rg.StyleName = sPopis.Name;
@@ -1910,7 +1910,7 @@ namespace SupervisorDashboards.Performanse
                             // The three summary headers sit right after the inventory block at p,
                             // p + 1 and p + 2. Each spans rows 1–2, matching the totals written in
                             // every block's totals row.
-                            using (var range = ews.Cells[1, crDate + 1, 2, crDate + 1])
+                            using (var range = ews.Cells[1, kolona + 1, 2, kolona + 1])
                             {
                                 range.Merge = true;
                                 range.Style.Fill.PatternType = ExcelFillStyle.Solid;
@@ -1921,7 +1921,7 @@ namespace SupervisorDashboards.Performanse
                                 range.Value = "Ukupno poena";
                                 range.Style.WrapText = true;
                             }
-                            using (var range = ews.Cells[1, crDate + 2, 2, crDate + 2])
+                            using (var range = ews.Cells[1, kolona + 2, 2, kolona + 2])
                             {
                                 range.Merge = true;
                                 range.Style.Fill.PatternType = ExcelFillStyle.Solid;
@@ -1932,7 +1932,7 @@ namespace SupervisorDashboards.Performanse
                                 range.Value = "Ukupno vremena";
                                 range.Style.WrapText = true;
                             }
-                            using (var range = ews.Cells[1, crDate + 3, 2, crDate + 3])
+                            using (var range = ews.Cells[1, kolona + 3, 2, kolona + 3])
                             {
                                 range.Merge = true;
                                 range.Style.Fill.PatternType = ExcelFillStyle.Solid;
@@ -1944,225 +1944,225 @@ namespace SupervisorDashboards.Performanse
                                 range.Style.WrapText = true;
                             }
 
-                            alterate = true;
+                            zaglavljeUpisano = true;
                         }
 
-                        // The mass row repeats the picks row's column walk. A bare ++crDate steps
+                        // The mass row repeats the picks row's column walk. A bare ++kolona steps
                         // over each label column where the picks row moved n0.
-                        crDate = crBrojDokumenata;
+                        kolona = pocetnaKolona;
                         cc++;
-                        ews.Cells[cc, ++crDate].Value = item.US_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.US_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[12].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = item.US_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.US_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.US_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[12].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
                         
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[22].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[22].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[32].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[32].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[42].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-
-
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_tezina_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_tezina_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[52].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-
-                        ews.Cells[cc, ++crDate].Value = KList[62].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[42].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_tezina_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_tezina_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[72].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_tezina_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_tezina_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[52].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[82].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = KList[62].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.POMo_tezina_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.POMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.POMo_tezina_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[92].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_tezina_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_tezina_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[72].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+
+                        ews.Cells[cc, ++kolona].Value = KList[82].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+
+
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.POMo_tezina_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.POMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.POMo_tezina_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[92].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
                         // Inventory has only picks and mass rows, so its point column is summed
                         // here, right after the mass row. cc is now the mass row, so cc + 3 is the
                         // block's totals row and n1..cc covers picks and mass.
-                        ews.Cells[cc + 3, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
+                        ews.Cells[cc + 3, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
 
                         // p is the first column after the inventory block, 53 with this layout.
                         // The summary headers and the per-operator totals are placed at p, p + 1
                         // and p + 2.
-                        p = crDate + 1;
+                        p = kolona + 1;
 
-                        crDate = crBrojDokumenata;
+                        kolona = pocetnaKolona;
                         cc++;
 
-                        ews.Cells[cc, ++crDate].Value = item.US_brojLinija_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.US_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[13].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_brojLinija_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[23].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_brojLinija_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[33].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_brojLinija_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[43].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = item.US_brojLinija_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.US_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.US_brojLinija_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[13].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_brojLinija_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_brojLinija_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[23].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_brojLinija_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_brojLinija_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[33].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_brojLinija_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_brojLinija_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[43].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojLinija_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojLinija_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojLinija_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[53].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojLinija_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojLinija_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojLinija_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojLinija_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[53].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[63].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = KList[63].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojLinija_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojLinija_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojLinija_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojLinija_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[73].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojLinija_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojLinija_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojLinija_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojLinija_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[73].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        ews.Cells[cc, ++crDate].Value = KList[83].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = KList[83].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
 
-                        crDate = crBrojDokumenata;
+                        kolona = pocetnaKolona;
                         cc++;
-                        ews.Cells[cc, ++crDate].Value = item.US_brojDokumenata_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.US_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.US_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[14].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
+                        ews.Cells[cc, ++kolona].Value = item.US_brojDokumenata_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.US_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.US_brojDokumenata_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[14].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
                         // With cc on the documents row, cc + 1 is the totals row. The last point
                         // column of each activity gets a SUM over the four data rows n1..cc.
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_brojDokumenata_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMOk_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[24].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_brojDokumenata_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMMo_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[34].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_brojDokumenata_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.UMVi_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[44].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojDokumenata_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojDokumenata_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojDokumenata_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.ISTN_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[54].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_brojDokumenata_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMOk_brojDokumenata_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[24].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_brojDokumenata_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMMo_brojDokumenata_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[34].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_brojDokumenata_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.UMVi_brojDokumenata_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[44].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojDokumenata_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojDokumenata_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojDokumenata_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.ISTN_brojDokumenata_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[54].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
 
-                        ews.Cells[cc, ++crDate].Value = KList[64].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
+                        ews.Cells[cc, ++kolona].Value = KList[64].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
 
 
-                        ++crDate;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojDokumenata_zadato;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojDokumenata_ispunjeno;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojDokumenata_ispProc;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_vremeTotal_H;
-                        ews.Cells[cc, ++crDate].Value = item.ISMo_brojDokumenata_poSatu;
-                        ews.Cells[cc, ++crDate].Value = KList[74].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 4].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
+                        ++kolona;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojDokumenata_zadato;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojDokumenata_ispunjeno;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojDokumenata_ispProc;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_vremeTotal_H;
+                        ews.Cells[cc, ++kolona].Value = item.ISMo_brojDokumenata_poSatu;
+                        ews.Cells[cc, ++kolona].Value = KList[74].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 4].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
 
-                        ews.Cells[cc, ++crDate].Value = KList[84].value;
-                        ews.Cells[cc, ++crDate].Formula =
-                            ews.Cells[cc, crDate - 7].Address + " * " + ews.Cells[cc, crDate - 1].Address;
-                        ews.Cells[cc + 1, crDate].Formula = "SUM(" + new ExcelAddress(n1, crDate, cc, crDate).Address + ")";
+                        ews.Cells[cc, ++kolona].Value = KList[84].value;
+                        ews.Cells[cc, ++kolona].Formula =
+                            ews.Cells[cc, kolona - 7].Address + " * " + ews.Cells[cc, kolona - 1].Address;
+                        ews.Cells[cc + 1, kolona].Formula = "SUM(" + new ExcelAddress(n1, kolona, cc, kolona).Address + ")";
 
                         // The row total sums the whole totals row from column 3 to p − 1. That row
                         // holds only the per-activity SUM cells placed above, so any further value
                         // written into it between those columns would be counted as points.
-                        ews.Cells[cc + 1, p].Formula = "SUM(" + new ExcelAddress(cc + 1, crBrojDokumenata, cc + 1, p - 1).Address + ")";
+                        ews.Cells[cc + 1, p].Formula = "SUM(" + new ExcelAddress(cc + 1, pocetnaKolona, cc + 1, p - 1).Address + ")";
                         // Total time is the SUM of the seven picks-row time cells collected in
                         // sumAddresses, joined into one comma-separated argument list.
                         ews.Cells[cc + 1, p + 1].Formula = "SUM(" + string.Join(",", sumAddresses) + ")";
@@ -2192,7 +2192,7 @@ namespace SupervisorDashboards.Performanse
                     System.IO.FileInfo excelFile = SelectFile(); 
                     if (excelFile != null) 
                         //save our new workbook and we are done! 
-                        ent.SaveAs(excelFile); 
+                        excelPackage.SaveAs(excelFile); 
                 } 
             } 
             catch (Exception ex) 

@@ -198,7 +198,7 @@ namespace SupervisorDashboards.Korpe
                         {
                             localState = newState;
 
-                            var korpeTrejkingModel = ModelFactory.getKorpeTrekingModel(kpat.Result, at.Result, pt.Result).ToList();
+                            var korpeTrekingModel = ModelFactory.getKorpeTrekingModel(kpat.Result, at.Result, pt.Result).ToList();
 
                             if (!firstPass)
                             {
@@ -207,7 +207,7 @@ namespace SupervisorDashboards.Korpe
                                 this.Dispatcher.Invoke(() => glavnaLista.Clear());
                             }
 
-                            foreach (var itm in korpeTrejkingModel)
+                            foreach (var itm in korpeTrekingModel)
                             {
                                 this.Dispatcher.Invoke(() => glavnaLista.Add(new KorpeArtikliModel(itm.kp, itm.art, itm.pr)));
                             }

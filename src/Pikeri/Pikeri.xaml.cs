@@ -128,10 +128,10 @@ namespace SupervisorDashboards.Pikeri
         /// </summary>
         private void ShowUserDetail(short uID)
         {
-            PrikazPodataka whip = new PrikazPodataka();
-            _prozori.Add(whip);
-            whip.Show();
-            whip.LoadPikere(uID);
+            PrikazPodataka prozor = new PrikazPodataka();
+            _prozori.Add(prozor);
+            prozor.Show();
+            prozor.LoadPikere(uID);
         }
 
         private void btn_detalji_Click(object sender, RoutedEventArgs e)

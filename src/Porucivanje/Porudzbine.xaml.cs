@@ -143,7 +143,7 @@ namespace SupervisorDashboards.Porucivanje
             }
         }
 
-        private void lr(PorudzbinaModel i)
+        private void DodajPorudzbinu(PorudzbinaModel i)
         {
             PorudzbineList.Add(i);
         }

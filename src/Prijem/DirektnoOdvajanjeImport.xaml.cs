@@ -515,13 +515,13 @@ namespace SupervisorDashboards.Prijem
             }
         }
 
-        private void SacuvajUBazu(List<DirektnoOdvajanjeModel> paleteRedModels)
+        private void SacuvajUBazu(List<DirektnoOdvajanjeModel> odvajanja)
         {
             try
             {
                 // An empty list writes nothing. The closing signal is raised by the continuation in
                 // Potvrdi once the save has not faulted.
-                if (paleteRedModels.Any())
+                if (odvajanja.Any())
                 {
                     using (var container = ModelFactory.getMSWModel())
                     {

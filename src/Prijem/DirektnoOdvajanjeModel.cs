@@ -231,10 +231,10 @@ namespace SupervisorDashboards.Prijem
         protected override void RemoveItem(int index)
         {
             // The row is read before removal, because afterwards the index refers to the next row.
-            T ttt = base[index];
-            int inKey = getKey((IDirektnoOdvajanjeKey)ttt);
+            T stari = base[index];
+            int inKey = getKey((IDirektnoOdvajanjeKey)stari);
             base.RemoveItem(index);
-            odindeksiraj(ttt);
+            odindeksiraj(stari);
         }
         protected override void SetItem(int index, T item)
         {

@@ -108,7 +108,7 @@ namespace SupervisorDashboards.Odrzavanje.Kupci
 
         public static explicit operator KupciModel(MSWData.Kupci from)
         {
-            if ((object)from == null)
+            if (from == null)
             {
                 return null;
             }
